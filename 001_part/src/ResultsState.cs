@@ -1,0 +1,403 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+
+[System.Serializable]
+public class ResultsState : State
+{
+    public ResultsModeEnabler[] modeEnablers;
+    public CupTrophy trophy;
+    public TextMeshProUGUI positionText;
+    public ResultsSlide slideBase;
+    public RectTransform slideParent;
+    public TextMeshProUGUI lapRecordText;
+    public TextMeshProUGUI trackRecordText;
+    public TextMeshProUGUI trackNameText;
+    public GameObject reverseObject;
+    public Image timeImage;
+    public Sprite[] timeSprites;
+    public GameObject leaderboardButton;
+    public TextMeshProUGUI careerPrizeText;
+    public TextMeshProUGUI careerPickupsText;
+    public TextMeshProUGUI careerTotalText;
+    public GameObject doubleDisplay;
+    public TextMeshProUGUI careerTrackNameText;
+    public GameObject careerReverseObject;
+    public Color normalColor;
+    public Color selectedColor;
+    public CanvasGroup group;
+    public LerpHide[] paneLerps;
+    [System.NonSerialized]
+    private static ResultsState instance;
+    private List<ResultsSlide> slides;
+    public CanvasGroup[] mpRemoveButtons;
+    [System.NonSerialized]
+    private static bool _removeMpButtons;
+
+    public static void RemoveMPReplayButton()
+    {
+        _removeMpButtons = true;
+        SetMpButtons(false);
+    }
+
+    public static void ResetMpButtons()
+    {
+        _removeMpButtons = false;
+    }
+
+    private static void SetMpButtons(bool visible)
+    {
+        if (instance == null) return;
+            
+        for (int i = 0; i < instance.mpRemoveButtons.Length; i++)
+        {
+            // Alpha and interactable change together, so the hidden buttons are also not
+            // clickable.
+            instance.mpRemoveButtons[i].alpha = !visible ? 0 : 1;
+            instance.mpRemoveButtons[i].interactable = visible;
+        }
+    }
+    
+    public static ResultsState GetInstance()
+    {
+        if (instance == null)
+        {
+            // This lookup is cached only while instance is null. OnEnter overwrites it with the
+            // entering object.
+            instance = FindObjectOfType(typeof(ResultsState)) as ResultsState;
+            return instance;
+        }
+            
+        return instance;
+    }
+
+    public override void OnEnter()
+    {
+        base.OnEnter();
+        instance = this;
+        group.interactable = true;
+        // Outside multiplayer the panes are reset hidden and shown a frame later, so they animate
+        // in. In multiplayer they appear at once.
+        if (GameManager.game_Mode != gameMode.multiplayer)
+            StartCoroutine(LerpInNextFrame());
+        else
+            LerpItems(true, true);
+    }
+
+    public override IEnumerator LerpInNextFrame()
+    {
+        LerpItems(false, true);
+        yield return null;
+        LerpItems(true);
+    }
+
+    public override void OnExit()
+    {
+        base.OnExit();
+        instance = null;
+        // The results screen is destroyed on exit rather than reused, so every visit spawns a
+        // fresh one with its slides.
+        Destroy(this.gameObject);
+    }
+
+    public override void LerpItems(bool show)
+    {
+        LerpItems(show, false);
+    }
+
+    public override void LerpItems(bool show, bool instant)
+    {
+        for (int i = 0; i < paneLerps.Length; i++)
+            paneLerps[i].Show(show, instant);
+    }
+
+    [ContextMenu("Assign Child Enablers")]
+    public override void FindEnablers()
+    {
+        modeEnablers = GetComponentsInChildren<ResultsModeEnabler>(true);
+    }
+
+    [ContextMenu("Set Quick Race")]
+    public override void SetQuickRace()
+    {
+        for (int i = 0; i < modeEnablers.Length; i++)
+            modeEnablers[i].SetQuickRace();
+    }
+
+    [ContextMenu("Set Career")]
+    public override void SetCareer()
+    {
+        for (int i = 0; i < modeEnablers.Length; i++)
+            modeEnablers[i].SetCareer();
+    }
+
+    [ContextMenu("Set Multiplayer")]
+    public override void SetMultiplayer()
+    {
+        for (int i = 0; i < modeEnablers.Length; i++)
+            modeEnablers[i].SetMultiplayer();
+
+        // This is guarded because the context-menu entry can run in edit mode, when the static
+        // state should not change.
+        if(Application.isPlaying)
+            SetMpButtons(!_removeMpButtons);
+    }
+
+    [ContextMenu("Set None")]
+    public override void SetNone()
+    {
+        for (int i = 0; i < modeEnablers.Length; i++)
+            modeEnablers[i].SetNone();
+    }
+
+    [ContextMenu("Set All")]
+    public override void SetAll()
+    {
+        for (int i = 0; i < modeEnablers.Length; i++)
+            modeEnablers[i].SetAll();
+    }
+
+    public override void TapQuickRaceMenu()
+    {
+        // Input is disabled before the transition, so a second tap cannot start another coroutine.
+        group.interactable = false;
+        LerpItems(false);
+        StartCoroutine(ToMenuAfter());
+    }
+
+    public override IEnumerator ToMenuAfter()
+    {
+        GameManager.fadeLoadingScreen(0);
+        // The one-second wait lets the loading-screen fade finish before the scene switch.
+        yield return new WaitForSeconds(1.0f);
+        Application.LoadLevel("Track_Empty");
+    }
+
+    public override IEnumerator RestartAfter()
+    {
+        GameManager.fadeLoadingScreen(GameManager.race_Track);
+        yield return new WaitForSeconds(1.0f);
+        Application.LoadLevel(GameManager.levelFileNameString(GameManager.race_Track));
+    }
+
+    public override IEnumerator ToQuickRaceAfter()
+    {
+        // This flag makes the main menu open at quick-race track select after Track_Empty loads.
+        GameManager.mainMenu_LaunchAtQuickRaceTrackSelect = true;
+        GameManager.fadeLoadingScreen(0);
+        yield return new WaitForSeconds(1.0f);
+        Application.LoadLevel("Track_Empty");
+    }
+
+    public override void TapQuickRaceNewRace()
+    {
+        group.interactable = false;
+        LerpItems(false);
+        StartCoroutine(ToQuickRaceAfter());
+    }
+
+    public override void TapQuickRaceRaceAgain()
+    {
+        group.interactable = false;
+        LerpItems(false);
+        StartCoroutine(RestartAfter());
+    }
+
+    public override IEnumerator ToCareerAfter()
+    {
+        // This flag makes the main menu open at career cup select after Track_Empty loads.
+        GameManager.mainMenu_LaunchAtCareerCupSelect = true;
+        GameManager.fadeLoadingScreen(0);
+        yield return new WaitForSeconds(1.0f);
+        Application.LoadLevel("Track_Empty");
+    }
+
+    public override void TapCareerRaceAgain()
+    {
+        group.interactable = false;
+        LerpItems(false);
+        StartCoroutine(RestartAfter());
+    }
+
+    public override void TapCareerContinue()
+    {
+        group.interactable = false;
+        LerpItems(false);
+        StartCoroutine(ToCareerAfter());
+    }
+
+    public override void TapMultiplayerMenu()
+    {
+        group.interactable = false;
+        StateMachine.CloseState();
+
+        // If the mode is no longer multiplayer, the screen falls back to closing the session and
+        // loading the menu scene directly.
+        if (GameManager.game_Mode != gameMode.multiplayer)
+        {
+            StartCoroutine(ToMenuMpError());
+        }
+        else
+        {
+            GameManager.showLoadingScreen(0);
+            if (NetService.isConnected) NetService.CloseSession();
+            Base_GameLogic_NEW.instance.QuitToMain();
+        }
+    }
+
+    public override IEnumerator ToMenuMpError()
+    {
+        // This closes the session without checking the connection, unlike TapMultiplayerMenu.
+        NetService.CloseSession();
+        GameManager.showLoadingScreen(0);
+        yield return new WaitForSeconds(1.0f);
+        Application.LoadLevel("Track_Empty");
+    }
+
+    public override void TapMultiplayerRaceAgain()
+    {
+        group.interactable = false;
+        StateMachine.CloseState();
+        GlobalEventController.RestartMPRace();
+    }
+
+    public override void TapMultiplayerLobby()
+    {
+        
+        group.interactable = false;
+        StateMachine.CloseState();
+
+        if (GameManager.game_Mode != gameMode.multiplayer)
+        {
+            StartCoroutine(ToMenuMpError());
+        }
+        else
+        {
+            GameManager.showLoadingScreen(0);
+            GlobalEventController.MPBackToMenu();
+        }
+    }
+
+    public override void DisplayRecords(string lapRecord, bool lapHighlight, string trackRecord, bool trackHighlight)
+    {
+        lapRecordText.text = lapRecord;
+        trackRecordText.text = trackRecord;
+        lapRecordText.color = !lapHighlight ? normalColor : selectedColor;
+        trackRecordText.color = !trackHighlight ? normalColor : selectedColor;
+    }
+
+    public override void DisplayTrophy(int position)
+    {
+        trophy.Display(position);
+        DisplayPosition(position);
+    }
+
+    public override void DisplayPosition(int position)
+    {
+        string text = null;
+
+        // Any other position, including 11, 12 and 21, gets "th", so 22 shows "22th".
+        switch (position)
+        {
+            case 1:
+                text = "1st";
+                break;
+            case 2:
+                text = "2nd";
+                break;
+            case 3:
+                text = "3rd";
+                break;
+            default:
+                text = position + "th";
+                break;
+        }
+
+        positionText.text = text;
+    }
+
+    public override void DisplayTrack(string trackName, bool dayTime, bool reverse)
+    {
+        trackNameText.text = trackName;
+        // Index 0 of timeSprites is day and index 1 is night, so the array needs at least two
+        // entries.
+        timeImage.sprite = !dayTime ? timeSprites[1] : timeSprites[0];
+        reverseObject.SetActive(reverse);
+    }
+
+    public override void DisplayCareerTrack(string trackName, bool reverse)
+    {
+        careerTrackNameText.text = trackName;
+        careerReverseObject.SetActive(reverse);
+    }
+
+    public override void DisplayCash(int prize, int pickups, int total)
+    {
+        careerPrizeText.text = "$" + prize;
+        careerPickupsText.text = "$" + pickups;
+        careerTotalText.text = "$" + total;
+    }
+
+    public override void DisplayDoubled(bool show)
+    {
+        doubleDisplay.SetActive(show);
+    }
+
+    public override void SpawnSlides(int amount)
+    {
+        SpawnSlides(amount, true);
+    }
+
+    public override void SpawnSlides(int amount, bool deactivate)
+    {
+        // Slides are only ever added and reused, never removed. The first slide is the template
+        // itself and the rest are clones under slideParent.
+        if (slides == null)
+            slides = new List<ResultsSlide>(amount);
+        
+        for (int i = 0; i < amount; i++)
+        {
+            if (slides.Count <= i)
+            {
+                if (i == 0)
+                {
+                    slides.Add(slideBase);
+                }
+                else
+                {
+                    ResultsSlide newSlide = null;
+                    newSlide = Instantiate(slideBase) as ResultsSlide;
+                    newSlide.transform.SetParent(slideParent, false);
+                    slides.Add(newSlide);
+                }
+            }
+
+            // Reused slides are hidden too, so a smaller field of finishers does not leave old
+            // rows showing.
+            if (deactivate)
+            {
+                slides[i].gameObject.SetActive(false);
+            }
+        }
+    }
+
+    public override void DisplayResult(int placeNum, string driverName, string carName, string fastestLap, string totalTime, bool isHighlight)
+    {
+        // placeNum is zero-based, so enough slides are grown to cover it without hiding rows
+        // already shown. Place 0 is displayed as "1".
+        if (slides == null || placeNum >= slides.Count)
+        {
+            SpawnSlides(placeNum + 1, false);
+        }
+
+        slides[placeNum].gameObject.SetActive(true);
+        slides[placeNum].SetInfo((placeNum + 1).ToString(), driverName, carName, fastestLap, totalTime, isHighlight);
+    }
+
+    public override void TapLeaderboard()
+    {
+        GameCenterBinding.showLeaderboard(Application.loadedLevelName);
+    }
+}
