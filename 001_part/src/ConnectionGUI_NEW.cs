@@ -966,6 +966,23 @@ public class ConnectionGUI_NEW : MonoBehaviour
 		}
 	}
 
+	public virtual void ResolvePlayerName()
+	{
+		localPlayerName = PlayerPrefs.GetString("playerName", SocialKit.playerAlias);
+		requirePlayerName = false;
+	}
+
+	public virtual void SetOnlineInviteMode()
+	{
+		print("SetOnlineInviteMode()");
+		ResolvePlayerName();
+	}
+
+	public virtual void OnNetServerPlayerConnected(string netID)
+	{
+		print("OnNetServerPlayerConnected(" + netID + ")");
+	}
+
 	public virtual void Main()
 	{
 	}

@@ -50,7 +50,7 @@ public class QuickRaceTrackState : State
         SetState();
     }
 
-    public override void SetState()
+    public virtual void SetState()
     {
         // Pips are spawned once per object; later calls only re-sync the existing images.
         if(!spawnedPips) SpawnPips();
@@ -102,23 +102,23 @@ public class QuickRaceTrackState : State
         Resources.UnloadUnusedAssets();
     }
 
-    public override void LerpItems(bool show)
+    public virtual void LerpItems(bool show)
     {
         LerpItems(show, false);
     }
 
-    public override void LerpItems(bool show, bool instant)
+    public virtual void LerpItems(bool show, bool instant)
     {
         for (int i = 0; i < paneLerps.Length; i++)
             paneLerps[i].Show(show, instant);
     }
 
-    public override void LerpFill(bool show)
+    public virtual void LerpFill(bool show)
     {
         LerpFill(show, false);
     }
 
-    public override void LerpFill(bool show, bool instant)
+    public virtual void LerpFill(bool show, bool instant)
     {
         for (int i = 0; i < barLerps.Length; i++)
             barLerps[i].Show(show, instant);
@@ -129,7 +129,7 @@ public class QuickRaceTrackState : State
             fillLerp.SetVisible(show);
     }
 
-    public override void SpawnPips()
+    public virtual void SpawnPips()
     {
         // The first pip is the template itself, and the others are clones placed under the same
         // parent. The count comes from quickraceTrackLocked, so it must match the number of
@@ -156,7 +156,7 @@ public class QuickRaceTrackState : State
         }
     }
 
-    public override void SyncPips(int current)
+    public virtual void SyncPips(int current)
     {
         // Exactly one pip gets a "selected" sprite. The lock overlay follows only the selected
         // track's locked state.
@@ -183,19 +183,19 @@ public class QuickRaceTrackState : State
         }
     }
 
-    public override void Left()
+    public virtual void Left()
     {
         MenuLogic.Instance.QuickRaceTrackSelectLeftArrow();
         SetState();
     }
 
-    public override void Right()
+    public virtual void Right()
     {
         MenuLogic.Instance.QuickRaceTrackSelectRightArrow();
         SetState();
     }
 
-    public override void Menu()
+    public virtual void Menu()
     {
         MenuLogic.Beep();
         LerpItems(false);
@@ -204,7 +204,7 @@ public class QuickRaceTrackState : State
         StartCoroutine(MenuWait());
     }
 
-    public override IEnumerator MenuWait()
+    public virtual IEnumerator MenuWait()
     {
         // The wait lets the hide lerps started in Menu play out before the state changes.
         yield return new WaitForSeconds(0.22f);
@@ -212,7 +212,7 @@ public class QuickRaceTrackState : State
         StateMachine.LoadSpawnedState(typeof(QuickRaceCarState));
     }
 
-    public override void Select()
+    public virtual void Select()
     {
         LerpItems(false);
         lockLerp.SetVisible(false);

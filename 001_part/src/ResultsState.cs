@@ -86,7 +86,7 @@ public class ResultsState : State
             LerpItems(true, true);
     }
 
-    public override IEnumerator LerpInNextFrame()
+    public virtual IEnumerator LerpInNextFrame()
     {
         LerpItems(false, true);
         yield return null;
@@ -102,39 +102,39 @@ public class ResultsState : State
         Destroy(this.gameObject);
     }
 
-    public override void LerpItems(bool show)
+    public virtual void LerpItems(bool show)
     {
         LerpItems(show, false);
     }
 
-    public override void LerpItems(bool show, bool instant)
+    public virtual void LerpItems(bool show, bool instant)
     {
         for (int i = 0; i < paneLerps.Length; i++)
             paneLerps[i].Show(show, instant);
     }
 
     [ContextMenu("Assign Child Enablers")]
-    public override void FindEnablers()
+    public virtual void FindEnablers()
     {
         modeEnablers = GetComponentsInChildren<ResultsModeEnabler>(true);
     }
 
     [ContextMenu("Set Quick Race")]
-    public override void SetQuickRace()
+    public virtual void SetQuickRace()
     {
         for (int i = 0; i < modeEnablers.Length; i++)
             modeEnablers[i].SetQuickRace();
     }
 
     [ContextMenu("Set Career")]
-    public override void SetCareer()
+    public virtual void SetCareer()
     {
         for (int i = 0; i < modeEnablers.Length; i++)
             modeEnablers[i].SetCareer();
     }
 
     [ContextMenu("Set Multiplayer")]
-    public override void SetMultiplayer()
+    public virtual void SetMultiplayer()
     {
         for (int i = 0; i < modeEnablers.Length; i++)
             modeEnablers[i].SetMultiplayer();
@@ -146,20 +146,20 @@ public class ResultsState : State
     }
 
     [ContextMenu("Set None")]
-    public override void SetNone()
+    public virtual void SetNone()
     {
         for (int i = 0; i < modeEnablers.Length; i++)
             modeEnablers[i].SetNone();
     }
 
     [ContextMenu("Set All")]
-    public override void SetAll()
+    public virtual void SetAll()
     {
         for (int i = 0; i < modeEnablers.Length; i++)
             modeEnablers[i].SetAll();
     }
 
-    public override void TapQuickRaceMenu()
+    public virtual void TapQuickRaceMenu()
     {
         // Input is disabled before the transition, so a second tap cannot start another coroutine.
         group.interactable = false;
@@ -167,7 +167,7 @@ public class ResultsState : State
         StartCoroutine(ToMenuAfter());
     }
 
-    public override IEnumerator ToMenuAfter()
+    public virtual IEnumerator ToMenuAfter()
     {
         GameManager.fadeLoadingScreen(0);
         // The one-second wait lets the loading-screen fade finish before the scene switch.
@@ -175,14 +175,14 @@ public class ResultsState : State
         Application.LoadLevel("Track_Empty");
     }
 
-    public override IEnumerator RestartAfter()
+    public virtual IEnumerator RestartAfter()
     {
         GameManager.fadeLoadingScreen(GameManager.race_Track);
         yield return new WaitForSeconds(1.0f);
         Application.LoadLevel(GameManager.levelFileNameString(GameManager.race_Track));
     }
 
-    public override IEnumerator ToQuickRaceAfter()
+    public virtual IEnumerator ToQuickRaceAfter()
     {
         // This flag makes the main menu open at quick-race track select after Track_Empty loads.
         GameManager.mainMenu_LaunchAtQuickRaceTrackSelect = true;
@@ -191,21 +191,21 @@ public class ResultsState : State
         Application.LoadLevel("Track_Empty");
     }
 
-    public override void TapQuickRaceNewRace()
+    public virtual void TapQuickRaceNewRace()
     {
         group.interactable = false;
         LerpItems(false);
         StartCoroutine(ToQuickRaceAfter());
     }
 
-    public override void TapQuickRaceRaceAgain()
+    public virtual void TapQuickRaceRaceAgain()
     {
         group.interactable = false;
         LerpItems(false);
         StartCoroutine(RestartAfter());
     }
 
-    public override IEnumerator ToCareerAfter()
+    public virtual IEnumerator ToCareerAfter()
     {
         // This flag makes the main menu open at career cup select after Track_Empty loads.
         GameManager.mainMenu_LaunchAtCareerCupSelect = true;
@@ -214,21 +214,21 @@ public class ResultsState : State
         Application.LoadLevel("Track_Empty");
     }
 
-    public override void TapCareerRaceAgain()
+    public virtual void TapCareerRaceAgain()
     {
         group.interactable = false;
         LerpItems(false);
         StartCoroutine(RestartAfter());
     }
 
-    public override void TapCareerContinue()
+    public virtual void TapCareerContinue()
     {
         group.interactable = false;
         LerpItems(false);
         StartCoroutine(ToCareerAfter());
     }
 
-    public override void TapMultiplayerMenu()
+    public virtual void TapMultiplayerMenu()
     {
         group.interactable = false;
         StateMachine.CloseState();
@@ -247,7 +247,7 @@ public class ResultsState : State
         }
     }
 
-    public override IEnumerator ToMenuMpError()
+    public virtual IEnumerator ToMenuMpError()
     {
         // This closes the session without checking the connection, unlike TapMultiplayerMenu.
         NetService.CloseSession();
@@ -256,14 +256,14 @@ public class ResultsState : State
         Application.LoadLevel("Track_Empty");
     }
 
-    public override void TapMultiplayerRaceAgain()
+    public virtual void TapMultiplayerRaceAgain()
     {
         group.interactable = false;
         StateMachine.CloseState();
         GlobalEventController.RestartMPRace();
     }
 
-    public override void TapMultiplayerLobby()
+    public virtual void TapMultiplayerLobby()
     {
         
         group.interactable = false;
@@ -280,7 +280,7 @@ public class ResultsState : State
         }
     }
 
-    public override void DisplayRecords(string lapRecord, bool lapHighlight, string trackRecord, bool trackHighlight)
+    public virtual void DisplayRecords(string lapRecord, bool lapHighlight, string trackRecord, bool trackHighlight)
     {
         lapRecordText.text = lapRecord;
         trackRecordText.text = trackRecord;
@@ -288,13 +288,13 @@ public class ResultsState : State
         trackRecordText.color = !trackHighlight ? normalColor : selectedColor;
     }
 
-    public override void DisplayTrophy(int position)
+    public virtual void DisplayTrophy(int position)
     {
         trophy.Display(position);
         DisplayPosition(position);
     }
 
-    public override void DisplayPosition(int position)
+    public virtual void DisplayPosition(int position)
     {
         string text = null;
 
@@ -318,7 +318,7 @@ public class ResultsState : State
         positionText.text = text;
     }
 
-    public override void DisplayTrack(string trackName, bool dayTime, bool reverse)
+    public virtual void DisplayTrack(string trackName, bool dayTime, bool reverse)
     {
         trackNameText.text = trackName;
         // Index 0 of timeSprites is day and index 1 is night, so the array needs at least two
@@ -327,30 +327,30 @@ public class ResultsState : State
         reverseObject.SetActive(reverse);
     }
 
-    public override void DisplayCareerTrack(string trackName, bool reverse)
+    public virtual void DisplayCareerTrack(string trackName, bool reverse)
     {
         careerTrackNameText.text = trackName;
         careerReverseObject.SetActive(reverse);
     }
 
-    public override void DisplayCash(int prize, int pickups, int total)
+    public virtual void DisplayCash(int prize, int pickups, int total)
     {
         careerPrizeText.text = "$" + prize;
         careerPickupsText.text = "$" + pickups;
         careerTotalText.text = "$" + total;
     }
 
-    public override void DisplayDoubled(bool show)
+    public virtual void DisplayDoubled(bool show)
     {
         doubleDisplay.SetActive(show);
     }
 
-    public override void SpawnSlides(int amount)
+    public virtual void SpawnSlides(int amount)
     {
         SpawnSlides(amount, true);
     }
 
-    public override void SpawnSlides(int amount, bool deactivate)
+    public virtual void SpawnSlides(int amount, bool deactivate)
     {
         // Slides are only ever added and reused, never removed. The first slide is the template
         // itself and the rest are clones under slideParent.
@@ -383,7 +383,7 @@ public class ResultsState : State
         }
     }
 
-    public override void DisplayResult(int placeNum, string driverName, string carName, string fastestLap, string totalTime, bool isHighlight)
+    public virtual void DisplayResult(int placeNum, string driverName, string carName, string fastestLap, string totalTime, bool isHighlight)
     {
         // placeNum is zero-based, so enough slides are grown to cover it without hiding rows
         // already shown. Place 0 is displayed as "1".
@@ -396,7 +396,7 @@ public class ResultsState : State
         slides[placeNum].SetInfo((placeNum + 1).ToString(), driverName, carName, fastestLap, totalTime, isHighlight);
     }
 
-    public override void TapLeaderboard()
+    public virtual void TapLeaderboard()
     {
         GameCenterBinding.showLeaderboard(Application.loadedLevelName);
     }

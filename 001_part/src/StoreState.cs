@@ -44,19 +44,19 @@ public class StoreState : State
         StartCoroutine(LerpInAfter());
     }
 
-    public override IEnumerator LerpInAfter()
+    public virtual IEnumerator LerpInAfter()
     {
         yield return null;
         LerpItems(true);
     }
 
-    public override void SetupPanels()
+    public virtual void SetupPanels()
     {
         feedbackText.text = string.Empty;
         SetPanelStates();
     }
 
-    public override void SetPanelStates()
+    public virtual void SetPanelStates()
     {
         if (slides == null)
             slides = new List<ProductBtn>(data.products.Length);
@@ -84,12 +84,12 @@ public class StoreState : State
         careerCash.text = "$" + GameStateAssistant.CareerCash;
     }
 
-    public override void LerpItems(bool show)
+    public virtual void LerpItems(bool show)
     {
         LerpItems(show, false);
     }
 
-    public override void LerpItems(bool show, bool instant)
+    public virtual void LerpItems(bool show, bool instant)
     {
         for (int i = 0; i < paneLerps.Length; i++)
             paneLerps[i].Show(show, instant);
@@ -106,7 +106,7 @@ public class StoreState : State
         }
     }
 
-    public override void Purchase(ProductBtn btn)
+    public virtual void Purchase(ProductBtn btn)
     {
         // Only one purchase can run at a time. buyBtn is kept so the result can be applied to the
         // right product when the callback arrives.
@@ -128,13 +128,13 @@ public class StoreState : State
         }
     }
 
-    public override IEnumerator FakePurchase()
+    public virtual IEnumerator FakePurchase()
     {
         yield return new WaitForSeconds(2.0f);
         PurchaseComplete(string.Empty);
     }
 
-    public override void PurchaseComplete(string error)
+    public virtual void PurchaseComplete(string error)
     {
         // The error is read for its length, so callers must pass an empty string, not null, on
         // success.
@@ -158,7 +158,7 @@ public class StoreState : State
         group.interactable = true;
     }
 
-    public override IEnumerator ResetFeedbackAfterDelay()
+    public virtual IEnumerator ResetFeedbackAfterDelay()
     {
         yield return new WaitForSeconds(3.0f);
         feedbackText.text = string.Empty;
@@ -247,7 +247,7 @@ public class StoreState : State
         GameStateAssistant.UnlockQuickRace(save);
     }
 
-    public override void PurchaseSpecial(SpecialProductType type)
+    public virtual void PurchaseSpecial(SpecialProductType type)
     {
         switch (type)
         {
@@ -263,12 +263,12 @@ public class StoreState : State
         }
     }
 
-    public override void RestorePurchasesIOS()
+    public virtual void RestorePurchasesIOS()
     {
         PurchaseHandler.Instance.RestorePurchases(OnPurchasesRestored);
     }
 
-    public override void RestorePurchasesAndroid()
+    public virtual void RestorePurchasesAndroid()
     {
         // Restore reapplies every durable purchase that PurchaseHandler reports. An empty list
         // still counts as a successful restore, with its own message.
@@ -291,12 +291,12 @@ public class StoreState : State
         }
     }
 
-    public override void OnPurchasesRestored(bool succeeded)
+    public virtual void OnPurchasesRestored(bool succeeded)
     {
         OnPurchasesRestored(succeeded, string.Empty);
     }
     
-    public override void OnPurchasesRestored(bool succeeded, string text)
+    public virtual void OnPurchasesRestored(bool succeeded, string text)
     {
         AnalyticsMediator.FireEvent("Purchasing:Restored:" + (!succeeded ? "Unsuccessfully" : "Successfully"));
         // Custom text takes priority. Otherwise the message follows the success flag.
@@ -307,14 +307,14 @@ public class StoreState : State
         if(succeeded) UserAssistant.Save(null);
     }
 
-    public override void Back()
+    public virtual void Back()
     {
         MenuLogic.Beep();
         LerpItems(false);
         StartCoroutine(BackAfter());
     }
 
-    public override IEnumerator BackAfter()
+    public virtual IEnumerator BackAfter()
     {
         yield return new WaitForSeconds(0.22f);
 

@@ -2,6 +2,15 @@ using UnityEngine;
 
 public class NetCarSync : NetMonoBehaviour
 {
+    /// <summary>
+    /// One received position and rotation of the car.
+    /// </summary>
+    internal struct State
+    {
+        internal Vector3 pos;
+        internal Quaternion rot;
+        internal static readonly State zero = new State { pos = Vector3.zero, rot = Quaternion.identity };
+    }
 
     private NetDataPipe _dataPipe;
     private bool _isLocalPlayer = false;

@@ -240,7 +240,7 @@ public class NetConnectionUnityNetwork : NetConnection
                 return false;
             }
             // for online play
-            if (_refMMRGameCenterFacilitator.StartState == MMRGameCenterFacilitator.connectionState.idle)
+            if (_refMMRGameCenterFacilitator.StartState == MMRGameCenterFacilitator.mpStartStates.na)
             {
                 if (_debug)
                 {

@@ -6,11 +6,11 @@ class  NetDataPipe
 	int		_readPtr;
 	int		_writePtr;
 	
-    State[] _roundBuffer;
+    NetCarSync.State[] _roundBuffer;
 	
 	public NetDataPipe()
 	{
-        _roundBuffer = new State[kPipeCapacity];
+        _roundBuffer = new NetCarSync.State[kPipeCapacity];
 	}
 
 	void IncPtr (ref int ptr)
@@ -21,7 +21,7 @@ class  NetDataPipe
 	}
 	
 	// Use this for adding new states to the pipe
-	internal void PutState( State state)
+	internal void PutState( NetCarSync.State state)
 	{
 		_roundBuffer[_writePtr] = state;		
 		IncPtr (ref _writePtr);
@@ -36,7 +36,7 @@ class  NetDataPipe
 	}
 	
 	// Use this for getting the values out of the pipe
-	internal bool GetState( ref State state)
+	internal bool GetState( ref NetCarSync.State state)
 	{
 		// has the pipe been emptied?
 		if( _readPtr == _writePtr)

@@ -279,6 +279,8 @@ public class NetService: MonoBehaviour
 				}
 	        }
 		}
+		NetConnectionGameKit gameKit = _connection as NetConnectionGameKit;
+		if (gameKit != null) gameKit.SendData(recieverNetID, _outputNetStream.bytes, _outputNetStream.size);
     }
 
     void FixedUpdate()

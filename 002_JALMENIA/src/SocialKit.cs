@@ -70,7 +70,7 @@ public class SocialKit : MonoBehaviour
   		
   		if (succeeded) 
   		{
-            GCAchievementFinished(achievementName);
+            GCAchievementFinished(_gameDescriptor.GetGameCenterAchievementId(achievementName));
   		}
   		else 
   		{
@@ -86,7 +86,7 @@ public class SocialKit : MonoBehaviour
     
   		if (succeeded) 
   		{
-            GCAchievementFinished(achievementName);
+            GCAchievementFinished(_gameDescriptor.GetGameCenterAchievementId(achievementName));
   		}
   		else 
   		{

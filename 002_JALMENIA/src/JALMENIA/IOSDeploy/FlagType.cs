@@ -1,0 +1,6 @@
+namespace JALMENIA.IOSDeploy {
+	public enum FlagType {
+		CompilerFlag,
+		LinkerFlag
+	}
+}

@@ -1,0 +1,103 @@
+// The host's part: starts the main-menu scene, runs frames and takes one host event per input line
+// (see README). Extra component names on the command line each get an object of their own.
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public static class Program
+{
+    const float Step = 0.02f;
+
+    public static void Main(string[] args)
+    {
+        MainMenuScene.Build();
+        foreach (string extra in args) MainMenuScene.Add(extra, GameType(extra));
+        Host.Frame(Step);
+
+        var lines = new BlockingCollection<string>();
+        new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+
+        while (!Host.QuitRequested && !lines.IsCompleted)
+        {
+            // With no event waiting, the game runs on in real time.
+            if (!lines.TryTake(out string line, (int)(Step * 1000))) { Host.Frame(Step); continue; }
+            if (line.Trim().Length == 0) continue;
+            Console.WriteLine("> " + line);
+            try { Handle(line.Trim()); }
+            catch (Exception e) { Console.WriteLine("host: " + (e is TargetInvocationException t ? t.InnerException : e).Message); }
+            Host.Frame(Step);
+        }
+    }
+
+    static Type GameType(string name)
+    {
+        return MainMenuScene.Game.GetType(name) ?? throw new ArgumentException("no game class " + name);
+    }
+
+    static void Handle(string line)
+    {
+        string[] words = line.Split(' ', 2);
+        string rest = words.Length > 1 ? words[1] : string.Empty;
+        switch (words[0])
+        {
+            case "open":
+                Type state = GameType(rest);
+                if (state == typeof(StoreState)) StoreState.exitState = StateMachine.currentState?.GetType();
+                StateMachine.LoadSpawnedState(state);
+                break;
+            case "click": Host.Click(rest); break;
+            case "type": Host.Type(rest); break;
+            case "mouse":
+                string[] xy = rest.Split(' ');
+                Host.MouseUp(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
+                break;
+            case "wait": Host.Run(float.Parse(rest, CultureInfo.InvariantCulture), Step); break;
+            case "screen":
+                Host.Frame(Step);
+                Console.WriteLine("---- screen (current state: " + (StateMachine.currentState ? StateMachine.currentState.name : "none") + ")");
+                foreach (string shown in Host.ScreenLines()) Console.WriteLine("  " + shown);
+                Console.WriteLine("----");
+                break;
+            default: Call(words[0], rest.Length == 0 ? new string[0] : rest.Split(' ')); break;
+        }
+    }
+
+    /// <summary>Calls a public method of a component on the named object, as a wired button would.</summary>
+    static void Call(string objectName, string[] args)
+    {
+        GameObject target = Named(objectName) ?? throw new ArgumentException("no object " + objectName);
+        string method = args.Length > 0 ? args[0] : throw new ArgumentException("no method given");
+        string[] values = args.Skip(1).ToArray();
+        foreach (Component c in target.GetComponents(typeof(Component)))
+        {
+            MethodInfo m = c.GetType().GetMethods().FirstOrDefault(x => x.Name == method && x.GetParameters().Length == values.Length);
+            if (m == null) continue;
+            object[] parsed = m.GetParameters().Select((p, i) => Parse(values[i], p.ParameterType)).ToArray();
+            object result = m.Invoke(m.IsStatic ? null : c, parsed);
+            if (result is IEnumerator routine && c is MonoBehaviour mb) mb.StartCoroutine(routine);
+            return;
+        }
+        throw new ArgumentException("no method " + method + " with " + values.Length + " arguments on " + objectName);
+    }
+
+    static GameObject Named(string name)
+    {
+        return Object.FindObjectsOfType(typeof(Transform), true).Cast<Transform>().Select(t => t.gameObject)
+            .FirstOrDefault(g => g.name == name);
+    }
+
+    static object Parse(string value, Type type)
+    {
+        if (type == typeof(string)) return value;
+        if (type.IsEnum) return Enum.Parse(type, value, true);
+        if (typeof(Component).IsAssignableFrom(type))
+            return (Named(value) ?? throw new ArgumentException("no object " + value)).GetComponent(type);
+        return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+    }
+}

@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts from the example's main-menu scene on an empty engine, with its own data folder.
+/// </summary>
+public abstract class SceneTest : IDisposable
+{
+    protected SceneTest(bool build = true)
+    {
+        Host.Echo = false;
+        Host.Reset();
+        ResetGame();
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "minimotor-tests-" + Guid.NewGuid().ToString("N"));
+        if (build) MainMenuScene.Build();
+    }
+
+    /// <summary>The game's own statics that a test run changes.</summary>
+    static void ResetGame()
+    {
+        StateMachine.currentState = null;
+        StoreState.exitState = null;
+        StoreState.specialAdExit = -1;
+        LANTAVAN.DataStore.Public.UserAssistant.CurrentUser = null;
+        GameManager.quickraceTrackLocked = new[] { false, false, false, false, true, true, true, true, true, true };
+        GameManager.mainMenu_LaunchAtQuickRaceTrackSelect = false;
+        GameManager.mainMenu_LaunchAtCareerCupSelect = false;
+        GameManager.game_Mode = gameMode.none;
+        VersionInformation.minClientVersion = "1.8";
+        VersionInformation.serverVersion = string.Empty;
+        MessageDialougeLite.initialized = false;
+        OBBPackageInfo.unpacked = false;
+        OpenFeintHandlers.isStartupCheckCompleted = false;
+        MMRGameCenterFacilitator.facebookMatchHost = false;
+        FacebookHandler.ClearInvite();
+    }
+
+    protected static T Find<T>(string name) where T : Component
+    {
+        return UnityEngine.Object.FindObjectsOfType(typeof(T), true).Cast<T>().First(c => c.name == name);
+    }
+
+    protected static bool Logged(string line) { return Host.Log.Contains(line); }
+
+    public void Dispose()
+    {
+        Host.Reset();
+        if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
+    }
+}
+
+public class SceneTests : SceneTest
+{
+    [Fact]
+    public void MainMenuSceneRunsASecondWithNoError()
+    {
+        Host.Run(1f);
+
+        Assert.Equal(0, Host.ErrorCount);
+        Assert.Contains("NetService is awake", Host.Log);
+        Assert.Contains("OpenFeintHandler - Start", Host.Log);
+        Assert.Equal("MainMenu", Application.loadedLevelName);
+    }
+}
