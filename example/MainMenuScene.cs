@@ -32,7 +32,14 @@ public static class MainMenuScene
         Add("OpenFeintHandlers", typeof(OpenFeintHandlers), typeof(OpenFeint_AndroidHandler));
         Add("BuildVersion", typeof(SpriteText), typeof(BuildVersion));
         foreach (Type screen in Screens) Add(screen.Name, screen);
+        // What the scene sets beyond blank objects: the pip's image and the screens' colours.
         ((QuickRaceTrackState)Object.FindObjectOfType(typeof(QuickRaceTrackState))).pip.AddComponent<Image>();
+        var results = (ResultsState)Object.FindObjectOfType(typeof(ResultsState));
+        results.normalColor = Color.white;
+        results.selectedColor = new Color(1f, 0.8f, 0f);
+        var store = (StoreState)Object.FindObjectOfType(typeof(StoreState));
+        store.successColour = new Color(0f, 1f, 0f);
+        store.errorColour = new Color(1f, 0f, 0f);
 
         // Announcements stay on this machine.
         foreach (LANBroadcastService lan in Object.FindObjectsOfType(typeof(LANBroadcastService), true))

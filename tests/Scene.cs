@@ -17,7 +17,14 @@ public abstract class SceneTest : IDisposable
         Host.Reset();
         ResetGame();
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "minimotor-tests-" + Guid.NewGuid().ToString("N"));
-        if (build) MainMenuScene.Build();
+        if (build) Start();
+    }
+
+    /// <summary>Builds the scene and runs its first frame, as the example does.</summary>
+    protected static void Start()
+    {
+        MainMenuScene.Build();
+        Host.Frame(0.02f);
     }
 
     /// <summary>The game's own statics that a test run changes.</summary>

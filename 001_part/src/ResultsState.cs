@@ -231,7 +231,6 @@ public class ResultsState : State
     public virtual void TapMultiplayerMenu()
     {
         group.interactable = false;
-        StateMachine.CloseState();
 
         // If the mode is no longer multiplayer, the screen falls back to closing the session and
         // loading the menu scene directly.
@@ -241,6 +240,7 @@ public class ResultsState : State
         }
         else
         {
+            StateMachine.CloseState();
             GameManager.showLoadingScreen(0);
             if (NetService.isConnected) NetService.CloseSession();
             Base_GameLogic_NEW.instance.QuitToMain();
@@ -267,7 +267,6 @@ public class ResultsState : State
     {
         
         group.interactable = false;
-        StateMachine.CloseState();
 
         if (GameManager.game_Mode != gameMode.multiplayer)
         {
@@ -275,6 +274,7 @@ public class ResultsState : State
         }
         else
         {
+            StateMachine.CloseState();
             GameManager.showLoadingScreen(0);
             GlobalEventController.MPBackToMenu();
         }
@@ -357,7 +357,7 @@ public class ResultsState : State
         if (slides == null)
             slides = new List<ResultsSlide>(amount);
         
-        for (int i = 0; i < amount; i++)
+        for (int i = 0; i < Mathf.Max(amount, slides.Count); i++)
         {
             if (slides.Count <= i)
             {

@@ -122,7 +122,7 @@ namespace UnityEngine
                 if (g && g.activeInHierarchy)
                     foreach (Component c in g.components)
                         if (c is IScreenText t && t.ScreenText.Length > 0 && (!(c is Behaviour b) || b.enabled))
-                            lines.Add("text " + g.name + ": " + t.ScreenText);
+                            lines.Add(g.name + ": " + t.ScreenText);
             return lines;
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for Unity's uGUI components (Graphic, Image, CanvasGroup): they hold what the game sets.
+// Stand-in for Unity's uGUI components (Graphic, Image, CanvasGroup): they hold what the game sets; an image shows its sprite in the host's screen print.
 namespace UnityEngine
 {
     public class CanvasGroup : Behaviour
@@ -15,8 +15,9 @@ namespace UnityEngine.UI
         public Color color = Color.white;
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
     }
-    public class Image : Graphic
+    public class Image : Graphic, IScreenText
     {
         public Sprite sprite;
+        string IScreenText.ScreenText { get { return sprite ? "[" + sprite.name + "]" : string.Empty; } }
     }
 }
