@@ -16,7 +16,7 @@ public abstract class SceneTest : IDisposable
         Host.Echo = false;
         Host.Reset();
         ResetGame();
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "minimotor-tests-" + Guid.NewGuid().ToString("N"));
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
         if (build) Start();
     }
 

@@ -14,7 +14,7 @@ namespace UnityEngine
         public static bool isEditor { get { return false; } }
         public static string loadedLevelName { get; internal set; } = string.Empty;
         public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "minimotor-data");
+        public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "game-data");
         public static void LoadLevel(string name) { Debug.Log("Loading level " + name); Scene.LoadLevel(name); }
         public static void Quit() { Debug.Log("Application.Quit"); Host.QuitRequested = true; }
     }

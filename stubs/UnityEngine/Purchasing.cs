@@ -6,11 +6,11 @@ namespace UnityEngine.Purchasing
 {
     public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
 
-    /// <summary>A store request that the store answers on the next frame.</summary>
+    /// <summary>A store request that the store answers a second later, as its dialog would.</summary>
     public class StoreOperation : AsyncOperation
     {
-        private readonly int frame = Time.frameCount;
-        public override bool isDone { get { return Time.frameCount > frame; } }
+        private readonly float answerTime = Time.time + 1f;
+        public override bool isDone { get { return Time.time >= answerTime; } }
         public PurchaseFailureReason? failureReason { get; internal set; }
     }
 
