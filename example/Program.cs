@@ -1,5 +1,5 @@
 // The host's part: starts the main-menu scene, runs frames and takes one host event per input line
-// (see README). Extra component names on the command line each get an object of their own.
+// (see README). Each command-line argument, <Component> or <object>:<Component>, adds an object.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -17,7 +17,7 @@ public static class Program
     public static void Main(string[] args)
     {
         MainMenuScene.Build();
-        foreach (string extra in args) MainMenuScene.Add(extra, GameType(extra));
+        foreach (string extra in args) MainMenuScene.Add(extra.Split(':')[0], GameType(extra.Split(':').Last()));
         Host.Frame(Step);
 
         var lines = new BlockingCollection<string>();

@@ -54,6 +54,26 @@ public abstract class SceneTest : IDisposable
 
     protected static bool Logged(string line) { return Host.Log.Contains(line); }
 
+    /// <summary>A private field of the game's object.</summary>
+    protected static T Field<T>(object target, string name)
+    {
+        return (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(target);
+    }
+
+    protected static void SetField(object target, string name, object value)
+    {
+        target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
+    }
+
+    /// <summary>Runs a frame, so the IMGUI screens draw and take queued clicks.</summary>
+    protected static void Click(string label)
+    {
+        Host.Click(label);
+        Host.Frame(0.02f);
+    }
+
+    protected static System.Collections.Generic.List<string> Screen() { Host.Frame(0.02f); return Host.ScreenLines(); }
+
     public void Dispose()
     {
         Host.Reset();
