@@ -1,5 +1,6 @@
-// Stand-in for Photon PUN: connecting reaches the master at once; there are no rooms to join at random;
-// creating or joining by name gives a room with this player alone; RPCs to Others reach nobody.
+// Stand-in for Photon PUN: connecting reaches the master; there are no rooms to join at random; creating
+// or joining by name gives a room with this player alone; RPCs to Others reach nobody. Callbacks come
+// on the next frame, as the service's answers would.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -87,6 +88,11 @@ public static class PhotonNetwork
     public static PhotonPlayer[] playerList { get { return room == null ? new PhotonPlayer[0] : new[] { player }; } }
 
     static void Callback(string name, params object[] args)
+    {
+        Scene.nextFrame.Add(() => Deliver(name, args));
+    }
+
+    static void Deliver(string name, object[] args)
     {
         foreach (var mb in UnityEngine.Object.FindObjectsOfType(typeof(UnityEngine.MonoBehaviour)).Cast<UnityEngine.MonoBehaviour>())
         {

@@ -32,9 +32,9 @@ namespace UnityEngine
     {
         internal int index;
         internal NetworkPlayer(int index) { this.index = index; }
-        public string ipAddress { get { return Network.playerIPAddress; } }
+        public string ipAddress { get { return index == 0 ? Network.playerIPAddress : string.Empty; } }
         public int port { get { return Network.listenPort; } }
-        public string guid { get { return Network.playerGuid; } }
+        public string guid { get { return index == 0 ? Network.playerGuid : (1000000 + index).ToString(); } }
         public static bool operator ==(NetworkPlayer a, NetworkPlayer b) { return a.index == b.index; }
         public static bool operator !=(NetworkPlayer a, NetworkPlayer b) { return a.index != b.index; }
         public override bool Equals(object o) { return o is NetworkPlayer p && p == this; }

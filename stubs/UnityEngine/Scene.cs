@@ -11,6 +11,8 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<Object> delayed = new List<Object>();
+        /// <summary>Answers from outside services, delivered at the start of the next frame.</summary>
+        internal static readonly List<Action> nextFrame = new List<Action>();
 
         internal static GameObject Find(string path)
         {
@@ -113,6 +115,9 @@ namespace UnityEngine
         internal static void Frame(float deltaTime)
         {
             Time.Advance(deltaTime);
+            Action[] answers = nextFrame.ToArray();
+            nextFrame.Clear();
+            foreach (Action answer in answers) answer();
             foreach (MonoBehaviour mb in Live())
                 if (mb && mb.enabled && mb.gameObject.activeInHierarchy && !mb.started)
                 {
@@ -210,6 +215,7 @@ namespace UnityEngine
             foreach (GameObject g in objects.ToArray()) DestroyNow(g);
             objects.Clear();
             delayed.Clear();
+            nextFrame.Clear();
         }
     }
 }

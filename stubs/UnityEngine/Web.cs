@@ -22,13 +22,14 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         public readonly string url;
-        private bool sent;
+        private int sentFrame = -1;
         private UnityWebRequest(string url) { this.url = url; }
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri); }
-        public AsyncOperation Send() { sent = true; return new AsyncOperation(); }
-        public bool isDone { get { return sent; } }
-        public bool isError { get { return sent; } }
-        public string error { get { return sent ? "Cannot resolve destination host" : null; } }
+        public AsyncOperation Send() { sentFrame = Time.frameCount; return new AsyncOperation(); }
+        /// <summary>The request fails on the frame after it is sent.</summary>
+        public bool isDone { get { return sentFrame >= 0 && Time.frameCount > sentFrame; } }
+        public bool isError { get { return isDone; } }
+        public string error { get { return isDone ? "Cannot resolve destination host" : null; } }
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
         public void Abort() { }
         public void Dispose() { }
