@@ -136,6 +136,8 @@ namespace UnityEngine
             GUI.Reset();
             Network.Reset();
             Input.buttonUpFrame = -1;
+            Screen.width = 800;
+            Screen.height = 480;
             Application.loadedLevelName = string.Empty;
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
             QuitRequested = false;

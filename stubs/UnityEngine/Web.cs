@@ -1,4 +1,4 @@
-// Stand-in for Unity's WWW and UnityWebRequest: nothing is sent; every request finishes with an error.
+// Stand-in for Unity's WWW and UnityWebRequest: nothing is sent or read; every request finishes with an error.
 using System;
 
 namespace UnityEngine
@@ -7,7 +7,7 @@ namespace UnityEngine
     {
         public readonly string url;
         public WWW(string url) { this.url = url; }
-        public string error { get { return "Could not resolve " + url + ": no network here"; } }
+        public string error { get { return "Couldn't open " + url + ": not on this machine"; } }
         public bool isDone { get { return true; } }
         public AssetBundle assetBundle { get { return null; } }
         public override bool keepWaiting { get { return false; } }
