@@ -27,6 +27,8 @@ public abstract class SceneTest : IDisposable
         Host.Frame(0.02f);
     }
 
+    static readonly bool[] trackLocks = (bool[])GameManager.quickraceTrackLocked.Clone();
+
     /// <summary>The game's own statics that a test run changes.</summary>
     static void ResetGame()
     {
@@ -34,7 +36,7 @@ public abstract class SceneTest : IDisposable
         StoreState.exitState = null;
         StoreState.specialAdExit = -1;
         LANTAVAN.DataStore.Public.UserAssistant.CurrentUser = null;
-        GameManager.quickraceTrackLocked = new[] { false, false, false, false, true, true, true, true, true, true };
+        GameManager.quickraceTrackLocked = (bool[])trackLocks.Clone();
         GameManager.mainMenu_LaunchAtQuickRaceTrackSelect = false;
         GameManager.mainMenu_LaunchAtCareerCupSelect = false;
         GameManager.game_Mode = gameMode.none;

@@ -40,7 +40,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue) { return values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
         public static void SetString(string key, string value) { values[key] = value; }
         public static bool HasKey(string key) { return values.ContainsKey(key); }
-        public static void Save() { }
     }
 
     public static class Resources
@@ -62,7 +61,6 @@ namespace UnityEngine
             asset.name = path.Split('/').Last();
             return loaded[key] = asset;
         }
-        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
         public static Object[] LoadAll(string path, Type type) { return new Object[0]; }
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
         internal static void Reset() { loaded.Clear(); }

@@ -67,7 +67,6 @@ namespace UnityEngine
                 if (current is WaitForSeconds w) { float until = Time.time + w.seconds; waiting = () => Time.time < until; }
                 else if (current is Coroutine other) waiting = () => !other.done;
                 else if (current is AsyncOperation op) waiting = () => !op.isDone;
-                else if (current is CustomYieldInstruction custom) waiting = () => custom.keepWaiting;
                 return;
             }
             if (stack.Count == 0) Stop();
@@ -86,8 +85,6 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float fixedDeltaTime { get { return deltaTime; } }
-        public static float realtimeSinceStartup { get { return time; } }
         public static int frameCount { get; private set; }
         public static float timeScale = 1f;
         internal static void Advance(float dt) { frameCount++; deltaTime = dt * timeScale; time += deltaTime; }

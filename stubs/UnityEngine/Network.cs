@@ -90,11 +90,8 @@ namespace UnityEngine
     {
         private readonly Queue<object> values = new Queue<object>();
         public bool isWriting { get; set; }
-        public bool isReading { get { return !isWriting; } }
         public void Serialize(ref Vector3 value) { if (isWriting) values.Enqueue(value); else value = (Vector3)values.Dequeue(); }
         public void Serialize(ref Quaternion value) { if (isWriting) values.Enqueue(value); else value = (Quaternion)values.Dequeue(); }
-        public void Serialize(ref float value) { if (isWriting) values.Enqueue(value); else value = (float)values.Dequeue(); }
-        public void Serialize(ref int value) { if (isWriting) values.Enqueue(value); else value = (int)values.Dequeue(); }
     }
 
     public class NetworkView : Behaviour

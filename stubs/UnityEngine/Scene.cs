@@ -175,7 +175,7 @@ namespace UnityEngine
             map[source.transform] = copy.transform;
             var st = (RectTransform)source.transform; var ct = (RectTransform)copy.transform;
             ct.anchoredPosition = st.anchoredPosition; ct.sizeDelta = st.sizeDelta; ct.pivot = st.pivot;
-            ct.localPosition = st.localPosition; ct.localRotation = st.localRotation; ct.localScale = st.localScale;
+            ct.localPosition = st.localPosition; ct.localRotation = st.localRotation;
             if (parent != null) { ct.SetParent(parent, false); }
             foreach (Component c in source.components)
             {
