@@ -70,12 +70,8 @@ public class PhotonView : UnityEngine.MonoBehaviour
     }
     void Call(string methodName, object[] parameters)
     {
-        foreach (var c in GetComponents<UnityEngine.MonoBehaviour>())
-        {
-            MethodInfo m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .FirstOrDefault(x => x.Name == methodName && x.IsDefined(typeof(PunRPC), true));
-            if (m != null) { Messages.Call(c, m, parameters); return; }
-        }
+        MethodInfo m = Messages.FindRpc(gameObject, methodName, typeof(PunRPC), out UnityEngine.MonoBehaviour target);
+        if (m != null) { Messages.Call(target, m, parameters); return; }
         Debug.LogError("PhotonView with ID " + name + " has no method \"" + methodName + "\" marked with the [PunRPC]");
     }
 }
@@ -89,16 +85,7 @@ public static class PhotonNetwork
 
     static void Callback(string name, params object[] args)
     {
-        Scene.nextFrame.Add(() => Deliver(name, args));
-    }
-
-    static void Deliver(string name, object[] args)
-    {
-        foreach (var mb in UnityEngine.Object.FindObjectsOfType(typeof(UnityEngine.MonoBehaviour)).Cast<UnityEngine.MonoBehaviour>())
-        {
-            MethodInfo m = mb.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (m != null && m.GetParameters().Length == args.Length) Messages.Call(mb, m, args);
-        }
+        Scene.nextFrame.Add(() => Scene.Broadcast(name, args));
     }
 
     public static bool ConnectUsingSettings(string gameVersion)

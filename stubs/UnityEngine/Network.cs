@@ -111,15 +111,13 @@ namespace UnityEngine
 
         void Deliver(string name, object[] args)
         {
-            foreach (Component c in gameObject.GetComponents<MonoBehaviour>())
+            MethodInfo m = Messages.FindRpc(gameObject, name, typeof(RPC), out MonoBehaviour target);
+            if (m != null)
             {
-                MethodInfo m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                    .FirstOrDefault(x => x.Name == name && x.IsDefined(typeof(RPC), true));
-                if (m == null) continue;
                 var call = args.ToList();
                 if (m.GetParameters().Length == args.Length + 1)
                     call.Add(new NetworkMessageInfo { timestamp = Network.time, sender = Network.player, networkView = this });
-                Messages.Call((MonoBehaviour)c, m, call.ToArray());
+                Messages.Call(target, m, call.ToArray());
                 return;
             }
             Debug.LogError("RPC call failed because the function '" + name + "' does not exist in any script attached to '" + gameObject.name + "'");

@@ -252,6 +252,19 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>The script on the object with a method of that name marked with the RPC attribute given.</summary>
+        internal static MethodInfo FindRpc(GameObject go, string name, Type attribute, out MonoBehaviour target)
+        {
+            foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+            {
+                target = mb;
+                MethodInfo m = mb.GetType().GetMethods(Flags).FirstOrDefault(x => x.Name == name && x.IsDefined(attribute, true));
+                if (m != null) return m;
+            }
+            target = null;
+            return null;
+        }
+
         internal static bool Invoke(MonoBehaviour target, string name, object[] args)
         {
             MethodInfo m = Find(target.GetType(), name, args.Length);
