@@ -78,9 +78,10 @@ public static class Program
         {
             MethodInfo m = c.GetType().GetMethods().FirstOrDefault(x => x.Name == method && x.GetParameters().Length == values.Length);
             if (m == null) continue;
-            object[] parsed = m.GetParameters().Select((p, i) => Parse(values[i], p.ParameterType)).ToArray();
-            object result = m.Invoke(m.IsStatic ? null : c, parsed);
-            if (result is IEnumerator routine && c is MonoBehaviour mb) mb.StartCoroutine(routine);
+            // No wired button can start a coroutine or grant a product; only the billing store's answer grants one.
+            if (m.ReturnType == typeof(IEnumerator)) throw new ArgumentException("refused: " + method + " is a coroutine, which only the game's own code starts");
+            if (m.DeclaringType == typeof(StoreState) && method == "ApplyProduct") throw new ArgumentException("refused: a product is granted only by the billing store's answer");
+            m.Invoke(m.IsStatic ? null : c, m.GetParameters().Select((p, i) => Parse(values[i], p.ParameterType)).ToArray());
             return;
         }
         throw new ArgumentException("no method " + method + " with " + values.Length + " arguments on " + objectName);

@@ -27,6 +27,14 @@ public abstract class SceneTest : IDisposable
         Host.Frame(0.02f);
     }
 
+    /// <summary>A new start of the game on the same data folder.</summary>
+    protected static void Restart()
+    {
+        Host.Reset();
+        ResetGame();
+        Start();
+    }
+
     static readonly bool[] trackLocks = (bool[])GameManager.quickraceTrackLocked.Clone();
 
     /// <summary>The game's own statics that a test run changes.</summary>

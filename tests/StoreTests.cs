@@ -76,6 +76,9 @@ public class StoreTests : SceneTest
         Assert.All(GameManager.quickraceTrackLocked, Assert.False);
         Assert.Equal(1, user.UnlockQuickRace);
         Assert.Equal(1, user.AllTheThings);
+
+        Restart();
+        Assert.All(GameManager.quickraceTrackLocked, Assert.False);
     }
 
     [Fact]
@@ -102,6 +105,12 @@ public class StoreTests : SceneTest
         UserAssistant.CurrentUser = null;
         Assert.Equal(1, UserAssistant.CurrentUser.UnlockCars);
         Assert.Equal(0, UserAssistant.CurrentUser.CareerCash);
+
+        BillingStore.RecordReceipt("doublewinnings");
+        store.RestorePurchasesIOS();
+        Host.Run(1.5f);
+        Assert.Equal("Products Restored", store.feedbackText.text);
+        Assert.Equal(2f, UserAssistant.CurrentUser.WinningsMultiplier);
     }
 
     [Fact]

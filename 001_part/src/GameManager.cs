@@ -1,3 +1,4 @@
+using LANTAVAN.DataStore.Public;
 using UnityEngine;
 
 public enum gameMode
@@ -70,6 +71,16 @@ public class GameManager : MonoBehaviour
     /// The loading screen on show, empty when none is.
     /// </summary>
     public static string loadingScreen = string.Empty;
+
+    /// <summary>
+    /// A saved track unlock, or all access, unlocks every quick-race track as buying it did.
+    /// </summary>
+    void Awake()
+    {
+        if (UserAssistant.CurrentUser.UnlockQuickRace != 0 || UserAssistant.CurrentUser.AllTheThings != 0)
+            for (int i = 0; i < quickraceTrackLocked.Length; i++)
+                quickraceTrackLocked[i] = false;
+    }
 
     public static string levelFileNameString(int track)
     {

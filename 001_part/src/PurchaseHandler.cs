@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Stores;
 using UnityEngine;
 using UnityEngine.Purchasing;
 
@@ -41,6 +42,10 @@ public class PurchaseHandler : MonoBehaviour
     {
         StoreOperation restore = BillingStore.RestoreTransactions();
         yield return restore;
+        // The store hands each owned product back to the game.
+        if (restore.failureReason == null)
+            foreach (string productId in GetDurablePurchases())
+                StoreState.ApplyProduct(ProductList.GetProduct(productId), true);
         callback(restore.failureReason == null);
     }
 
