@@ -34,6 +34,21 @@ public class MatchmakingTests : SceneTest
         Assert.True(MenuLogic.Instance.mpFeedbackPanel.activeSelf);
         Assert.Contains("This Device Will host!", Feedback);
         Assert.Equal(NetworkPeerType.Server, Network.peerType);
+        Assert.Equal("LocalPlayer", Field<string[]>(ConnectionGUI_NEW.MPMenu, "playerName")[0]);
+    }
+
+    [Fact]
+    public void CancelAfterAnOnlineStartClosesTheMatch()
+    {
+        Facilitator.SetupPhoton();
+        PhotonMatchMaker.Instance.SetCustomMatchDetails("race42", true, 3);
+        NetService.StartSession(NetService.ConnectionMode.TCP, NetConnection.SessionMode.OnlineInvite);
+        Host.Run(2f);
+        MenuLogic.Instance.CancelOnlineConnection();
+        Host.Run(1f);
+        Assert.Null(PhotonNetwork.room);
+        Assert.False(MMRGameCenterFacilitator.facebookMatchHost);
+        Assert.Equal(0, Facilitator.ExpectedPlayers);
     }
 
     [Fact]

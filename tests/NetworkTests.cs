@@ -71,8 +71,11 @@ public class SessionTests : SceneTest
         MMRGameCenterFacilitator.Instance.SetupPhoton();
         Assert.True(NetService.StartSession(NetService.ConnectionMode.TCP, NetConnection.SessionMode.OnlineInvite));
         Host.Run(0.1f);
-        Assert.True(MMRGameCenterFacilitator.facebookMatchHost);
-        Assert.NotNull(PhotonNetwork.room);
+        // Nobody is expected, so the facilitator gives up at once and closes the session it started.
+        Assert.True(Logged("Photon: created room  with this player alone"));
+        Assert.Equal("Couldn't connect to players", MenuLogic.Instance.mpErrorText.text);
+        Assert.False(MMRGameCenterFacilitator.facebookMatchHost);
+        Assert.Null(PhotonNetwork.room);
     }
 
     [Fact]
@@ -104,14 +107,15 @@ public class VersionTests : SceneTest
     public void AnOlderClientLowersTheMinimumUntilItLeaves()
     {
         NetConnectionUnityNetwork connection = Server();
-        MenuLogic.Instance.multiplayerCarType = 3;
+        int[] lobbyCars = Field<int[]>(ConnectionGUI_NEW.MPMenu, "playerCarType");
+        lobbyCars[0] = 3;
         connection.OnVerifyCompatibility("x.y", "42");
         Assert.Single(connection.clientVersions);
 
         connection.OnVerifyCompatibility("1.5", "42");
         Assert.Equal("1.5", VersionInformation.minClientVersion);
         Assert.Equal("1.5", GameManager.minClientVersion);
-        Assert.Equal(0, MenuLogic.Instance.multiplayerCarType);
+        Assert.Equal(0, lobbyCars[0]);
 
         connection.RemoveConnectedNetworkViewIDIfUnique("42");
         Assert.Equal("1.8", connection.MinClientVersion);

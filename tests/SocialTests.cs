@@ -27,9 +27,11 @@ public class SocialTests : SceneTest
     {
         SocialKit.UnlockAchievement("First");
         SocialKit.UpdateAchievement(50, "Tuner");
-        Assert.Equal(new[] { "progress CgkIo_2zlbUEEAIQAQ 100", "progress CgkIo_2zlbUEEAIQJA 50" }, Reports);
+        SocialKit.UnlockAchievement("Pwned");
+        Assert.Equal(new[] { "progress CgkIo_2zlbUEEAIQAQ 100", "progress CgkIo_2zlbUEEAIQJA 50", "progress CgkIo_2zlbUEEAIQKw 100" }, Reports);
         Assert.Equal(1, PlayerPrefs.GetInt("achievmentUnlocked_First"));
         Assert.Equal(1, PlayerPrefs.GetInt("achievmentUnlocked_Tuner"));
+        Assert.Equal(1, PlayerPrefs.GetInt("achievmentUnlocked_Pwned"));
     }
 
     [Fact]

@@ -969,6 +969,8 @@ public class ConnectionGUI_NEW : MonoBehaviour
 	public virtual void ResolvePlayerName()
 	{
 		localPlayerName = PlayerPrefs.GetString("playerName", SocialKit.playerAlias);
+		PlayerPrefs.SetString("playerName", localPlayerName);
+		playerNameInput = localPlayerName;
 		requirePlayerName = false;
 	}
 
@@ -976,6 +978,21 @@ public class ConnectionGUI_NEW : MonoBehaviour
 	{
 		print("SetOnlineInviteMode()");
 		ResolvePlayerName();
+	}
+
+	/// <summary>
+	/// Older clients lack the fourth car, so the local car falls back from it to the first.
+	/// </summary>
+	public virtual void switchFromSuperCar()
+	{
+		for (int i = 0; i < players; i++)
+		{
+			if (playerNP[i] == localPlayerNP && playerCarType[i] == 3)
+			{
+				playerCarType[i] = 0;
+				networkView.RPC("updatePlayer", RPCMode.AllBuffered, localPlayerNP, playerCarType[i], playerCarSkin[i], playerReady[i]);
+			}
+		}
 	}
 
 	public virtual void OnNetServerPlayerConnected(string netID)

@@ -14,10 +14,6 @@ public class MenuLogic : MonoBehaviour
     public TextMeshProUGUI mpErrorText;
     public GameObject mpFeedbackPanel;
     public TextMeshProUGUI mpFeedbackText;
-    /// <summary>
-    /// The car chosen for multiplayer.
-    /// </summary>
-    public int multiplayerCarType;
     public int quickRaceLaps = 3;
     private int qrTrackIndex;
     private string[] feedbackItems = new string[4];
@@ -128,10 +124,10 @@ public class MenuLogic : MonoBehaviour
     }
 
     /// <summary>
-    /// Older clients lack the fourth car, so a game with them falls back to the first.
+    /// Older clients lack the fourth car, so the lobby's car falls back to the first.
     /// </summary>
     public void switchFromSuperCar()
     {
-        if (multiplayerCarType == 3) multiplayerCarType = 0;
+        ConnectionGUI_NEW.MPMenu.switchFromSuperCar();
     }
 }

@@ -257,7 +257,7 @@ public class NetConnectionUnityNetwork : NetConnection
                     // Reset Game Center 
                     _refMMRGameCenterFacilitator.ConnectionPhase = MMRGameCenterFacilitator.connectionPhases.disconnected;
                     
-                    NetService.CloseSession();
+                    CloseSession();
                 }
                 if (smode == SessionMode.OnlineAutoMatch)
                 {

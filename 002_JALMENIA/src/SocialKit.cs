@@ -136,8 +136,7 @@ public class SocialKit : MonoBehaviour
   	{
   		PlayerPrefs.SetInt("achievmentUnlocked_Juicy", 1);
   	}
-  	// The identifier is spelled "Powned" while the stored key uses "Pwned".
-  	if (identifier == "ach_Powned" || identifier == "ach_pad_Powned") 
+  	if (identifier == "ach_Pwned" || identifier == "ach_pad_Pwned") 
   	{
   		PlayerPrefs.SetInt("achievmentUnlocked_Pwned", 1);
   	}

@@ -127,7 +127,9 @@ public static class PhotonNetwork
         if (room != null) { room = null; Callback("OnLeftRoom"); }
         connected = false;
         player.ID = -1;
-        if (wasConnected) Callback("OnDisconnectedFromPhoton");
+        if (!wasConnected) return;
+        Debug.Log("Photon: disconnected");
+        Callback("OnDisconnectedFromPhoton");
     }
 
     internal static void Reset() { connected = false; room = null; player = new PhotonPlayer(-1, string.Empty); }
