@@ -37,6 +37,13 @@ public static class MainMenuScene
         var results = (ResultsState)Object.FindObjectOfType(typeof(ResultsState));
         results.normalColor = Color.white;
         results.selectedColor = new Color(1f, 0.8f, 0f);
+        // The podium's three trophies, each shown by its art.
+        results.trophy.trophies = new GameObject[3];
+        for (int i = 0; i < 3; i++)
+        {
+            results.trophy.trophies[i] = Add("trophy_" + (i + 1), results.trophy.transform, typeof(Image));
+            results.trophy.trophies[i].GetComponent<Image>().sprite = new Sprite { name = "trophy_" + (i + 1) };
+        }
         var store = (StoreState)Object.FindObjectOfType(typeof(StoreState));
         store.successColour = new Color(0f, 1f, 0f);
         store.errorColour = new Color(1f, 0f, 0f);
@@ -47,10 +54,15 @@ public static class MainMenuScene
         foreach (Type screen in Screens) GameObject.Find("/" + screen.Name).SetActive(false);
     }
 
-    /// <summary>A root object with the components in order, their empty reference fields wired.</summary>
+    /// <summary>
+    /// A root object with the components in order, their empty reference fields wired; an object kept
+    /// across the level load stays as it is.
+    /// </summary>
     public static GameObject Add(string name, params Type[] components) { return Add(name, null, components); }
     public static GameObject Add(string name, Transform parent, params Type[] components)
     {
+        Transform kept = Object.FindObjectsOfType(typeof(Transform), true).Cast<Transform>().FirstOrDefault(t => t.parent == parent && t.name == name);
+        if (kept) return kept.gameObject;
         var go = new GameObject(name);
         go.transform.SetParent(parent, false);
         foreach (Type type in components) Wire(go.GetComponent(type) ?? go.AddComponent(type));

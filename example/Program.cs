@@ -16,6 +16,12 @@ public static class Program
 
     public static void Main(string[] args)
     {
+        // Loading the menu builds it again; the empty level between a race and the menu goes on to it.
+        Host.LevelLoaded = level =>
+        {
+            if (level == "MainMenu") MainMenuScene.Build();
+            else if (level == "Track_Empty") Application.LoadLevel("MainMenu");
+        };
         MainMenuScene.Build();
         foreach (string extra in args) MainMenuScene.Add(extra.Split(':')[0], GameType(extra.Split(':').Last()));
         Host.Frame(Step);

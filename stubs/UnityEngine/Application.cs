@@ -1,8 +1,9 @@
-// Stand-in for Unity's Application, Debug, PlayerPrefs, Resources, Screen and Input, plus the Host entry points.
+// Stand-in for Unity's Application, Debug, PlayerPrefs (kept in a file, as on a device), Resources, Screen and Input, plus the Host entry points.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 
 namespace UnityEngine
 {
@@ -28,18 +29,41 @@ namespace UnityEngine
         public static void LogException(Exception exception) { Host.ErrorCount++; Host.Write("Exception: ", exception); }
     }
 
+    /// <summary>Kept in a file under Application.persistentDataPath, as on a device: read on first use, written on each change.</summary>
     public static class PlayerPrefs
     {
-        internal static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        static Dictionary<string, object> values;
+        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
+
+        static Dictionary<string, object> Values
+        {
+            get
+            {
+                if (values != null) return values;
+                values = new Dictionary<string, object>();
+                if (File.Exists(FilePath))
+                    foreach (var e in JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(FilePath)))
+                        values[e.Key] = e.Value.ValueKind == JsonValueKind.Number ? e.Value.GetInt32() : (object)e.Value.GetString();
+                return values;
+            }
+        }
+
+        static void Set(string key, object value)
+        {
+            Values[key] = value;
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(values));
+        }
+
+        internal static void Reset() { values = null; }
         public static int GetInt(string key) { return GetInt(key, 0); }
-        public static int GetInt(string key, int defaultValue) { return values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
-        public static void SetInt(string key, int value) { values[key] = value; }
-        public static float GetFloat(string key, float defaultValue = 0f) { return values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
-        public static void SetFloat(string key, float value) { values[key] = value; }
+        public static int GetInt(string key, int defaultValue) { return Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
+        public static void SetInt(string key, int value) { Set(key, value); }
+        public static float GetFloat(string key, float defaultValue = 0f) { return Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
         public static string GetString(string key) { return GetString(key, string.Empty); }
-        public static string GetString(string key, string defaultValue) { return values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
-        public static void SetString(string key, string value) { values[key] = value; }
-        public static bool HasKey(string key) { return values.ContainsKey(key); }
+        public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
+        public static void SetString(string key, string value) { Set(key, value); }
+        public static bool HasKey(string key) { return Values.ContainsKey(key); }
     }
 
     public static class Resources
@@ -108,6 +132,8 @@ namespace UnityEngine
         }
 
         public static void LoadScene(string levelName) { Application.loadedLevelName = levelName; }
+        /// <summary>The host's part of a level load: the level's own objects, added after the old ones are gone.</summary>
+        public static Action<string> LevelLoaded;
         public static void Click(string label) { GUI.clicks.Add(label); }
         public static void Type(string text) { GUI.typed = text; }
         public static void MouseUp(float x, float y) { Input.mousePosition = new Vector3(x, y, 0); Input.buttonUpFrame = Time.frameCount + 1; }
@@ -129,7 +155,7 @@ namespace UnityEngine
         {
             Scene.Reset();
             Resources.Reset();
-            PlayerPrefs.values.Clear();
+            PlayerPrefs.Reset();
             Time.Reset();
             GUI.Reset();
             Network.Reset();

@@ -1,5 +1,5 @@
 // Stand-in for Unity's immediate-mode GUI (GUI, GUILayout, GUIStyle): each OnGUI pass records what was
-// drawn for the host to print; a button returns true once for a click the host queued on its label.
+// drawn for the host to print; a button returns true for a click the host queued on its label for this pass.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -21,6 +21,14 @@ namespace UnityEngine
         static List<string> current = new List<string>();
 
         internal static void BeginPass() { current = new List<string>(); }
+
+        /// <summary>A click or typed text lasts for one pass, as an input event does; a click no button took is reported.</summary>
+        internal static void EndPass()
+        {
+            foreach (string click in clicks) Host.Write("host: ", "no button \"" + click + "\" was on screen to take the click");
+            clicks.Clear();
+            typed = null;
+        }
 
         /// <summary>The last pass, with runs of the same entry folded into one line.</summary>
         internal static IEnumerable<string> Collapsed()

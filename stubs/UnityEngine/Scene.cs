@@ -95,6 +95,7 @@ namespace UnityEngine
                 if (g && g.transform.parent == null && !g.keepOnLoad) DestroyNow(g);
             Application.loadedLevelName = name;
             Broadcast("OnLevelWasLoaded", 0);
+            Host.LevelLoaded?.Invoke(name);
         }
 
         /// <summary>Sends an engine message to every script on every active object.</summary>
@@ -128,6 +129,7 @@ namespace UnityEngine
             Each("FixedUpdate");
             GUI.BeginPass();
             Each("OnGUI");
+            GUI.EndPass();
             foreach (MonoBehaviour mb in Live())
                 foreach (Coroutine c in mb.coroutines.ToArray()) c.Resume();
             foreach (Object o in delayed.ToArray())
