@@ -26,7 +26,12 @@ public static class MainMenuScene
         GameObject net = Add("NetService", typeof(NetworkView), typeof(LANBroadcastService), typeof(NetService));
         Add("MMRGameCenterFacilitator", net.transform, typeof(MMRGameCenterFacilitator));
         Add("MultiplayerMenu", typeof(ConnectionGUI_NEW), typeof(LANBroadcastService));
-        Add("MenuLogic", typeof(MenuLogic));
+        var menu = Add("MenuLogic", typeof(MenuLogic)).GetComponent<MenuLogic>();
+        // The online connection texts sit in their panels, which open only when MenuLogic shows them.
+        menu.mpFeedbackText.transform.SetParent(menu.mpFeedbackPanel.transform, false);
+        menu.mpErrorText.transform.SetParent(menu.mpErrorPanel.transform, false);
+        menu.mpFeedbackPanel.SetActive(false);
+        menu.mpErrorPanel.SetActive(false);
         Add("PurchaseHandler", typeof(PurchaseHandler));
         Add("SocialKit", typeof(SocialKit));
         Add("OpenFeintHandlers", typeof(OpenFeintHandlers), typeof(OpenFeint_AndroidHandler));

@@ -82,7 +82,6 @@ public class MatchmakingTests : SceneTest
     [Fact]
     public void GameServiceRoomNeverFills()
     {
-        MenuLogic.Instance.mpFeedbackPanel.SetActive(false);
         Facilitator.SetupGameService();
         Facilitator.FindMatchWithInviter(2, 4);
         Host.Run(1f);
