@@ -24,6 +24,11 @@ public class LobbyTests : SceneTest
     public void HostedRaceStartsWithTheLobbySettings()
     {
         Host_("Alice");
+        // A lobby left with a ready player in it leaves nobody behind in the next one.
+        menu.addPlayer(new NetworkPlayer(1), "Bob", new NetworkViewID());
+        menu.updatePlayerReady(new NetworkPlayer(1), true, true);
+        Click("Disconnect");
+        Click("Host A Game");
         Assert.Equal(NetworkPeerType.Server, Network.peerType);
         Assert.Contains("label: Alice", Screen());
         Click("Ready?");

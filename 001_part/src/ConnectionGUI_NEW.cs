@@ -388,6 +388,11 @@ public class ConnectionGUI_NEW : MonoBehaviour
 			pauseGame(0);
 		}
 		players = 0;
+		for (int i = 0; 4 > i; i++)
+		{
+			playerID[i] = -1;
+			playerReady[i] = false;
+		}
 		((LANBroadcastService)gameObject.GetComponent(typeof(LANBroadcastService))).StopBroadCasting();
 	}
 
@@ -527,7 +532,7 @@ public class ConnectionGUI_NEW : MonoBehaviour
 		playerCarType[players] = 0;
 		playerCarSkin[players] = 0;
 		playerReady[players] = false;
-		if (username == localPlayerName)
+		if (player == Network.player)
 		{
 			GameManager.localPlayerID = playerID[players];
 		}
