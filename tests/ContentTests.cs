@@ -35,7 +35,7 @@ public class ContentTests : SceneTest
         Assert.DoesNotContain(Screen(), l => l.StartsWith("label:"));
 
         GameObject dialog = GameObject.Find("Notification");
-        Assert.Equal("Tracks1", dialog.GetComponent<GUIText>().text);
+        Assert.Equal("Tracks1", GameObject.Find("Notification/Text").GetComponent<GUIText>().text);
         Assert.Equal("MenuScreen_PopupErrorBG", dialog.GetComponent<GUITexture>().texture.name);
         Assert.Equal("MenuScreen_PopupErrorButton", GameObject.Find("Notification/Button").GetComponent<GUITexture>().texture.name);
         Assert.Equal("Black", GameObject.Find("Notification/Black BG").GetComponent<GUITexture>().texture.name);
@@ -103,7 +103,7 @@ public class ContentTests : SceneTest
         Assert.Same(road, renderer.materials[0].mainTexture);
         Assert.Contains("Warning: Wall (Instance) not found in bundle, Showing Error", Host.Log);
         Assert.DoesNotContain(Host.Log, l => l.Contains("Deep"));
-        Assert.Equal("Wall (Instance)", GameObject.Find("Notification").GetComponent<GUIText>().text);
+        Assert.Equal("Wall (Instance)", GameObject.Find("Notification/Text").GetComponent<GUIText>().text);
     }
 
     [Fact]
@@ -139,5 +139,11 @@ public class ContentTests : SceneTest
         UnityEngine.Screen.width = 800;
         Host.Frame(0.02f);
         Assert.Equal(300f, ui.rect.sizeDelta.x);
+
+        // The editor locks the rect while the ratio is kept; removing the component unlocks it.
+        ui.rect.hideFlags = HideFlags.NotEditable;
+        Object.Destroy(ui);
+        Host.Frame(0.02f);
+        Assert.Equal(HideFlags.None, scaled.GetComponent<RectTransform>().hideFlags);
     }
 }

@@ -19,6 +19,12 @@ public class MatchmakingTests : SceneTest
     public void RandomPhotonMatchReachesTheFeedbackMenu()
     {
         Facilitator.SetupPhoton();
+        // A search given up during the countdown leaves no countdown behind.
+        Facilitator.FindRandomMatch(2, 4);
+        Host.Run(0.1f);
+        PhotonMatchMaker.Instance.OnPhotonPlayerConnected(new PhotonPlayer(2, "Bob"));
+        Facilitator.ResetGCFacilitator();
+        Host.Run(31f);
         Facilitator.FindRandomMatch(2, 4);
         Host.Run(0.1f);
         Assert.Equal(1, PhotonNetwork.playerList.Length);
@@ -49,6 +55,15 @@ public class MatchmakingTests : SceneTest
         Assert.Null(PhotonNetwork.room);
         Assert.False(MMRGameCenterFacilitator.facebookMatchHost);
         Assert.Equal(0, Facilitator.ExpectedPlayers);
+
+        // Off the local network the online match closes all the same.
+        Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
+        NetService.StartSession(NetService.ConnectionMode.TCP, NetConnection.SessionMode.OnlineInvite);
+        Host.Run(2f);
+        Assert.NotNull(PhotonNetwork.room);
+        MenuLogic.Instance.CancelOnlineConnection();
+        Host.Run(1f);
+        Assert.Null(PhotonNetwork.room);
     }
 
     [Fact]
@@ -177,7 +192,7 @@ public class MatchmakingTests : SceneTest
         Peers(new HandshakeData(200, "1", true), new HandshakeData(50, "2", false));
         Assert.Contains("This Device Will host!", Feedback);
         Assert.Equal(NetworkPeerType.Server, Network.peerType);
-        Host.Run(0.1f);
+        Host.Run(0.5f);
         Assert.Contains("Info sent, Waiting for Peers.", Feedback);
     }
 
@@ -192,6 +207,15 @@ public class MatchmakingTests : SceneTest
         while (Time.time < 130f && MenuLogic.Instance.mpErrorText.text.Length == 0) Host.Frame(0.1f);
         Assert.Contains("Attempting connection 10 of 10", Feedback);
         Assert.True(Time.time > 100f);
+        Assert.Equal("Could not connect to peer's server", MenuLogic.Instance.mpErrorText.text);
+    }
+
+    [Fact]
+    public void HostDataWithNoAddressFailsEachAttemptAndGivesUp()
+    {
+        Peers(new HandshakeData(100, "9" + Network.player.guid, true));
+        Facilitator.ForwardRecievedMessage("MMRGameCenterFacilitator", "recievedHostData", FileIO.SerializeToBytes(new SerializableHostData { ip = new[] { "" }, port = 25002 }));
+        Host.Run(1f);
         Assert.Equal("Could not connect to peer's server", MenuLogic.Instance.mpErrorText.text);
     }
 

@@ -30,7 +30,7 @@ public class SocialTests : SceneTest
         SocialKit.UnlockAchievement("Pwned");
         Assert.Equal(new[] { "progress CgkIo_2zlbUEEAIQAQ 100", "progress CgkIo_2zlbUEEAIQJA 50", "progress CgkIo_2zlbUEEAIQKw 100" }, Reports);
         Assert.Equal(1, PlayerPrefs.GetInt("achievmentUnlocked_First"));
-        Assert.Equal(1, PlayerPrefs.GetInt("achievmentUnlocked_Tuner"));
+        Assert.False(PlayerPrefs.HasKey("achievmentUnlocked_Tuner"));
         Assert.Equal(1, PlayerPrefs.GetInt("achievmentUnlocked_Pwned"));
     }
 

@@ -106,7 +106,8 @@ public class GPGSTest : MonoBehaviour, RealTimeMultiplayerListener
         Debug.Log("My participant ID is " + self.ParticipantId);
 
         Invitation i = PlayGamesPlatform.Instance.RealTime.GetInvitation();
-        Debug.Log("room id: " + i.InvitationId);
+        // A room made through the invitation screen has no invitation
+        if (i != null) Debug.Log("room id: " + i.InvitationId);
     }
 
     public void OnLeftRoom()

@@ -579,7 +579,7 @@ public class MMRGameCenterFacilitator : MonoBehaviour
             useNat = hostData.useNat,
             gameType = hostData.gameType,
             gameName = hostData.gameName,
-            playerLimit = hostData.connectedPlayers,
+            playerLimit = hostData.playerLimit,
             port = hostData.port,
             ip = hostData.ip,
             passwordProtected = hostData.passwordProtected,
@@ -638,7 +638,7 @@ public class MMRGameCenterFacilitator : MonoBehaviour
                 NetworkConnectionError err = Network.Connect(hostData);
                 if (debug) { Debug.Log("Connect to the network resulted in: " + err); }
                 
-                if (err != NetworkConnectionError.NoError) { if (debug) { Debug.Log(err); } }
+                if (err != NetworkConnectionError.NoError) { if (debug) { Debug.Log(err); } connectionAttempts++; yield return null; }
                 else
                 {
                     connecting = true;
@@ -734,7 +734,7 @@ public class MMRGameCenterFacilitator : MonoBehaviour
         if (debug) { Debug.Log("Resolving Wan IP"); }
 
         SetFeedbackMenuItem(2, "Resolving IP address.");
-        if (wanIP == null) { StartCoroutine(ResolveExternalIP()); yield return null; }
+        if (wanIP == string.Empty) { yield return StartCoroutine(ResolveExternalIP()); }
         yield return wanIP;
         do
         {

@@ -45,8 +45,11 @@ public class MessageDialougeLite : MonoBehaviour
 													-1 * (0.7f * Screen.width), 
 													-1 * (0.9f * Screen.height));
 			
-	          //add a dialoge box that will pop up giving details of the error message
-		    GUIText errorText = messageGO.AddComponent<GUIText>();
+	          //add a dialoge box that will pop up giving details of the error message, on its own
+	          //object: an object holds one GUIElement, and this one holds the background
+		    GameObject text = new GameObject("Text");
+		    text.transform.parent = messageGO.transform;
+		    GUIText errorText = text.AddComponent<GUIText>();
 		    errorText.pixelOffset =  new Vector2(0.5f * Screen.width, 0.5f * Screen.height);
 		    errorText.text = textForMesasge;
 			

@@ -33,6 +33,11 @@ public class NetConnectionGameKit : NetConnection
         _isConnected = false;
     }
 
+    void OnDestroy()
+    {
+        GameKitManager.dataReceived -= OnDataReceived;
+    }
+
     public override void BlockIncomingConnections()
     {
     }

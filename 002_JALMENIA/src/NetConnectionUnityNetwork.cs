@@ -401,7 +401,9 @@ public class NetConnectionUnityNetwork : NetConnection
 
     public override void CloseSession()
     {
-        if (!IsLocalWifiAvailable())
+        // Only a LAN session needs the local network; an online one is closed on any connection.
+        if (!IsLocalWifiAvailable() && _sessionMode != NetConnection.SessionMode.OnlineAutoMatch && _sessionMode != NetConnection.SessionMode.OnlineInvite
+            && _refMMRGameCenterFacilitator.ConnectionPhase != MMRGameCenterFacilitator.connectionPhases.unity)
         {
             return;
         }
@@ -454,6 +456,10 @@ public class NetConnectionUnityNetwork : NetConnection
         _sessionMode = NetConnection.SessionMode.Server; // switch mode
         
 		NetworkConnectionError netError = Network.InitializeServer(kMaxNumPlayers, kConnectionPort, false);
+		if (netError != NetworkConnectionError.NoError)
+		{
+			return;
+		}
 
 		_refLANBroadcastService.StopBroadCasting();
 		_refLANBroadcastService.setLocalIP(_localIP);

@@ -123,6 +123,7 @@ public class NetService: MonoBehaviour
         
 		if (_connectionMode == ConnectionMode.GameKit)
         {
+            Object.Destroy(_connection);
 			_connection = _instance.gameObject.AddComponent(typeof(NetConnectionGameKit)) as NetConnection;
         }
 		else
@@ -235,14 +236,24 @@ public class NetService: MonoBehaviour
             _inputNetStream.Serialize(ref hash);
 
             // find the receiving component
+            bool found = false;
             foreach(NetMonoBehaviour netEntity in _remoteNetworkEntities)
             {
                 if (netEntity.netIDHash == hash)
                 {
                     // pass off data to component for further unpacking
 					netEntity.OnSerializeNetworkData(_inputNetStream, _inputNetMessageInfo);
+                    found = true;
                     break;
                 }
+            }
+            // an entity not registered here yet: step over its car state (position and rotation)
+            if (!found)
+            {
+                Vector3 pos = Vector3.zero;
+                Quaternion rot = Quaternion.identity;
+                _inputNetStream.Serialize(ref pos);
+                _inputNetStream.Serialize(ref rot);
             }
         }
 		// We will have read the net stream to end at this point

@@ -129,7 +129,9 @@ public static class OBBPackageInfo
         }
         else
         {
+           bundles[indexOfType] = localBundleRequest.assetBundle;
            Debug.Log(bundleGroupNames[indexOfType] + " bundle loaded");
         }
+        localBundleRequest.Dispose();
     }
 }

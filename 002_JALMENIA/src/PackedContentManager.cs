@@ -173,6 +173,7 @@ public class PackedContentManager : MonoBehaviour {
             Debug.Log(OBBPackageInfo.bundleGroupNames[type] + " bundle loaded");
             yield return null;
         }
+        localBundleRequest.Dispose();
     }
 
 

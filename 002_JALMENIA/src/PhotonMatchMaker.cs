@@ -195,6 +195,7 @@ public class PhotonMatchMaker : Photon.MonoBehaviour, IMatchMake, IPunCallbacks
     {
         if(_debug)
             Debug.Log ("Photon - Cancel");
+        _initialised = false;
         MMRGameCenterFacilitator.facebookMatchHost = false;
         MMRGameCenterFacilitator.CustomLoadingString = string.Empty;
         PhotonNetwork.Disconnect ();
@@ -358,6 +359,12 @@ public class PhotonMatchMaker : Photon.MonoBehaviour, IMatchMake, IPunCallbacks
     {
         if(_debug)
             Debug.Log ("Photon - OnLeftRoom()");
+        // The countdown closes this room, so it ends with it
+        if (_WaitForRandPlayersCountdown != null)
+        {
+            StopCoroutine (_WaitForRandPlayersCountdown);
+            _WaitForRandPlayersCountdown = null;
+        }
     }
     
 

@@ -87,7 +87,7 @@ public class SA_UIWidthDependence : MonoBehaviour {
 	}
 
 
-    void OnDetroy() {
+    void OnDestroy() {
         rect.hideFlags = HideFlags.None;
     }
 }

@@ -70,7 +70,8 @@ public class SocialKit : MonoBehaviour
   		
   		if (succeeded) 
   		{
-            GCAchievementFinished(_gameDescriptor.GetGameCenterAchievementId(achievementName));
+            // Only a complete achievement is stored as unlocked
+            if (percentageComplete >= 100) GCAchievementFinished(_gameDescriptor.GetGameCenterAchievementId(achievementName));
   		}
   		else 
   		{

@@ -168,9 +168,10 @@ namespace UnityEngine
             return NetworkConnectionError.NoError;
         }
 
-        /// <summary>Nobody else is reachable: the attempt starts, then fails.</summary>
+        /// <summary>Nobody else is reachable: the attempt starts, then fails. No address fails at once.</summary>
         public static NetworkConnectionError Connect(string ip, int remotePort)
         {
+            if (string.IsNullOrEmpty(ip)) return NetworkConnectionError.EmptyConnectTarget;
             Debug.Log("Network: no peer reachable at " + ip + ":" + remotePort);
             Scene.Broadcast("OnFailedToConnect", NetworkConnectionError.ConnectionFailed);
             return NetworkConnectionError.NoError;

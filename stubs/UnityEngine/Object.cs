@@ -107,6 +107,11 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             if (typeof(Transform).IsAssignableFrom(type)) return transform;
+            if (typeof(GUIElement).IsAssignableFrom(type) && GetComponent(typeof(GUIElement)) != null)
+            {
+                Debug.LogError("Can't add component '" + type.Name + "' to " + name + " because it conflicts with the existing GUIElement");
+                return null;
+            }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             Component c = (Component)Activator.CreateInstance(type, true);

@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         public readonly string url;
         public WWW(string url) { this.url = url; }
@@ -12,6 +12,7 @@ namespace UnityEngine
         public AssetBundle assetBundle { get { return null; } }
         public override bool keepWaiting { get { return false; } }
         public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
+        public void Dispose() { }
     }
 }
 
