@@ -35,7 +35,7 @@ public class NetConnectionGameKit : NetConnection
 
     void OnDestroy()
     {
-        GameKitManager.dataReceived -= OnDataReceived;
+        CloseSession();
     }
 
     public override void BlockIncomingConnections()

@@ -121,14 +121,13 @@ public class NetService: MonoBehaviour
         Debug.Log ("Starting Session");
 		_connectionMode = cmode;
         
+        Object.Destroy(_connection);
 		if (_connectionMode == ConnectionMode.GameKit)
         {
-            Object.Destroy(_connection);
 			_connection = _instance.gameObject.AddComponent(typeof(NetConnectionGameKit)) as NetConnection;
         }
 		else
         {
-            Object.Destroy(_connection);
 			_connection = _instance.gameObject.AddComponent(typeof(NetConnectionUnityNetwork)) as NetConnection;
         }
 			
