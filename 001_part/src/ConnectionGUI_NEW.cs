@@ -111,7 +111,7 @@ public class ConnectionGUI_NEW : MonoBehaviour
 			resolutionMultiplier = 2f;
 		}
 		playerID = new int[4];
-		for (int i = 0; 4 > i; i++)
+		for (int i = 0; i < 4; i++)
 		{
 			playerID[i] = -1;
 		}
@@ -141,7 +141,7 @@ public class ConnectionGUI_NEW : MonoBehaviour
 		launchingGame = false;
 		allCarsLoaded = false;
 		playersLoaded = 0;
-		for (int i = 0; 4 > i; i++)
+		for (int i = 0; i < 4; i++)
 		{
 			playerLoaded[i] = false;
 		}
@@ -152,8 +152,8 @@ public class ConnectionGUI_NEW : MonoBehaviour
 			yourIP = Network.player.ipAddress;
 			yourPort = Network.player.port.ToString();
 			Network.Disconnect(0);
-			string[] array = yourIP.Split("."[0]);
-			remoteIP = string.Empty + array[0] + "." + array[1] + "." + array[2] + ".";
+			string[] ipParts = yourIP.Split('.');
+			remoteIP = ipParts[0] + "." + ipParts[1] + "." + ipParts[2] + ".";
 			print("yourIP: " + yourIP);
 		}
 	}
@@ -174,7 +174,7 @@ public class ConnectionGUI_NEW : MonoBehaviour
 		launchingGame = false;
 		allCarsLoaded = false;
 		playersLoaded = 0;
-		for (int i = 0; 4 > i; i++)
+		for (int i = 0; i < 4; i++)
 		{
 			playerLoaded[i] = false;
 		}
@@ -286,7 +286,7 @@ public class ConnectionGUI_NEW : MonoBehaviour
 	{
 		print("+++ JoinGame(" + joinIP + ")");
 		playerID = new int[4];
-		for (int i = 0; 4 > i; i++)
+		for (int i = 0; i < 4; i++)
 		{
 			playerID[i] = -1;
 		}
@@ -388,7 +388,7 @@ public class ConnectionGUI_NEW : MonoBehaviour
 			pauseGame(0);
 		}
 		players = 0;
-		for (int i = 0; 4 > i; i++)
+		for (int i = 0; i < 4; i++)
 		{
 			playerID[i] = -1;
 			playerReady[i] = false;
@@ -398,7 +398,7 @@ public class ConnectionGUI_NEW : MonoBehaviour
 
 	public virtual void doLobby()
 	{
-		int num = 100;
+		int tableTop = 100;
 		GUI.Box(new Rect(Screen.width / 2 - 235 * resolutionMultiplier, Screen.height / 2 - 155 * resolutionMultiplier, 470f * resolutionMultiplier, 310f * resolutionMultiplier), "MULTIPLAYER LOBBY");
 		if (Network.peerType == NetworkPeerType.Server)
 		{
@@ -436,23 +436,23 @@ public class ConnectionGUI_NEW : MonoBehaviour
 			GUI.Label(new Rect(260f * resolutionMultiplier, 30f * resolutionMultiplier, 100f * resolutionMultiplier, 50f * resolutionMultiplier), "SPEED: " + MPRaceSettings_Difficulty, GameManager.device_LabelFontStyle);
 			GUI.Label(new Rect(370f * resolutionMultiplier, 30f * resolutionMultiplier, 100f * resolutionMultiplier, 50f * resolutionMultiplier), "LAPS: " + MPRaceSettings_Laps, GameManager.device_LabelFontStyle);
 		}
-		GUI.Label(new Rect(20f * resolutionMultiplier, (float)(num - 18) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), "Name", GameManager.device_LabelFontStyle);
-		GUI.Label(new Rect(140f * resolutionMultiplier, (float)(num - 18) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), "Wins", GameManager.device_LabelFontStyle);
-		GUI.Label(new Rect(178f * resolutionMultiplier, (float)(num - 18) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), "Car", GameManager.device_LabelFontStyle);
-		GUI.Label(new Rect(278f * resolutionMultiplier, (float)(num - 18) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), "PaintJob", GameManager.device_LabelFontStyle);
-		GUI.Label(new Rect(388f * resolutionMultiplier, (float)(num - 18) * resolutionMultiplier, 58f * resolutionMultiplier, 26f * resolutionMultiplier), "Ready?", GameManager.device_LabelFontStyle);
+		GUI.Label(new Rect(20f * resolutionMultiplier, (tableTop - 18) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), "Name", GameManager.device_LabelFontStyle);
+		GUI.Label(new Rect(140f * resolutionMultiplier, (tableTop - 18) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), "Wins", GameManager.device_LabelFontStyle);
+		GUI.Label(new Rect(178f * resolutionMultiplier, (tableTop - 18) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), "Car", GameManager.device_LabelFontStyle);
+		GUI.Label(new Rect(278f * resolutionMultiplier, (tableTop - 18) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), "PaintJob", GameManager.device_LabelFontStyle);
+		GUI.Label(new Rect(388f * resolutionMultiplier, (tableTop - 18) * resolutionMultiplier, 58f * resolutionMultiplier, 26f * resolutionMultiplier), "Ready?", GameManager.device_LabelFontStyle);
 		for (int i = 0; i < 4; i++)
 		{
-			GUI.Box(new Rect(10f * resolutionMultiplier, (float)(num + i * 35) * resolutionMultiplier, 460f * resolutionMultiplier, 30f * resolutionMultiplier), string.Empty);
+			GUI.Box(new Rect(10f * resolutionMultiplier, (tableTop + i * 35) * resolutionMultiplier, 460f * resolutionMultiplier, 30f * resolutionMultiplier), string.Empty);
 			if (i < players)
 			{
-				GUI.Label(new Rect(20f * resolutionMultiplier, (float)(5 + num + i * 35) * resolutionMultiplier, 140f * resolutionMultiplier, 30f * resolutionMultiplier), playerName[i], GameManager.device_LabelFontStyle);
-				GUI.Label(new Rect(140f * resolutionMultiplier, (float)(5 + num + i * 35) * resolutionMultiplier, 20f * resolutionMultiplier, 30f * resolutionMultiplier), GameManager.MPplayer[i].wins.ToString(), GameManager.device_LabelFontStyle);
+				GUI.Label(new Rect(20f * resolutionMultiplier, (5 + tableTop + i * 35) * resolutionMultiplier, 140f * resolutionMultiplier, 30f * resolutionMultiplier), playerName[i], GameManager.device_LabelFontStyle);
+				GUI.Label(new Rect(140f * resolutionMultiplier, (5 + tableTop + i * 35) * resolutionMultiplier, 20f * resolutionMultiplier, 30f * resolutionMultiplier), GameManager.MPplayer[i].wins.ToString(), GameManager.device_LabelFontStyle);
 				if (playerNP[i] == localPlayerNP)
 				{
 					if (!playerReady[i])
 					{
-						if (GUI.Button(new Rect(160f * resolutionMultiplier, (float)(2 + num + i * 35) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), GameManager.carTypeString(playerCarType[i]), GameManager.device_ButtonFontStyle))
+						if (GUI.Button(new Rect(160f * resolutionMultiplier, (2 + tableTop + i * 35) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), GameManager.carTypeString(playerCarType[i]), GameManager.device_ButtonFontStyle))
 						{
 							playerCarType[i] = playerCarType[i] + 1;
 							if (playerCarType[i] > 3)
@@ -465,7 +465,7 @@ public class ConnectionGUI_NEW : MonoBehaviour
 							}
 							networkView.RPC("updatePlayer", RPCMode.AllBuffered, localPlayerNP, playerCarType[i], playerCarSkin[i], playerReady[i]);
 						}
-						if (GUI.Button(new Rect(260f * resolutionMultiplier, (float)(2 + num + i * 35) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), "PaintJob " + playerCarSkin[i], GameManager.device_ButtonFontStyle))
+						if (GUI.Button(new Rect(260f * resolutionMultiplier, (2 + tableTop + i * 35) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), "PaintJob " + playerCarSkin[i], GameManager.device_ButtonFontStyle))
 						{
 							playerCarSkin[i] = playerCarSkin[i] + 1;
 							if (playerCarType[i] == 3)
@@ -484,19 +484,19 @@ public class ConnectionGUI_NEW : MonoBehaviour
 					}
 					else
 					{
-						GUI.Label(new Rect(178f * resolutionMultiplier, (float)(5 + num + i * 35) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), GameManager.carTypeString(playerCarType[i]), GameManager.device_LabelFontStyle);
-						GUI.Label(new Rect(278f * resolutionMultiplier, (float)(5 + num + i * 35) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), "PaintJob " + playerCarSkin[i], GameManager.device_LabelFontStyle);
+						GUI.Label(new Rect(178f * resolutionMultiplier, (5 + tableTop + i * 35) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), GameManager.carTypeString(playerCarType[i]), GameManager.device_LabelFontStyle);
+						GUI.Label(new Rect(278f * resolutionMultiplier, (5 + tableTop + i * 35) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), "PaintJob " + playerCarSkin[i], GameManager.device_LabelFontStyle);
 					}
-					if (GUI.Button(new Rect(360f * resolutionMultiplier, (float)(2 + num + i * 35) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), playerReady[i] ? "READY" : "Ready?", GameManager.device_ButtonFontStyle))
+					if (GUI.Button(new Rect(360f * resolutionMultiplier, (2 + tableTop + i * 35) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), playerReady[i] ? "READY" : "Ready?", GameManager.device_ButtonFontStyle))
 					{
 						networkView.RPC("updatePlayerReady", RPCMode.AllBuffered, localPlayerNP, !playerReady[i], true);
 					}
 				}
 				else
 				{
-					GUI.Label(new Rect(178f * resolutionMultiplier, (float)(5 + num + i * 35) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), GameManager.carTypeString(playerCarType[i]), GameManager.device_LabelFontStyle);
-					GUI.Label(new Rect(278f * resolutionMultiplier, (float)(5 + num + i * 35) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), "PaintJob " + playerCarSkin[i], GameManager.device_LabelFontStyle);
-					GUI.Label(new Rect(400f * resolutionMultiplier, (float)(5 + num + i * 35) * resolutionMultiplier, 58f * resolutionMultiplier, 26f * resolutionMultiplier), playerReady[i] ? "READY" : "----", GameManager.device_LabelFontStyle);
+					GUI.Label(new Rect(178f * resolutionMultiplier, (5 + tableTop + i * 35) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), GameManager.carTypeString(playerCarType[i]), GameManager.device_LabelFontStyle);
+					GUI.Label(new Rect(278f * resolutionMultiplier, (5 + tableTop + i * 35) * resolutionMultiplier, 98f * resolutionMultiplier, 26f * resolutionMultiplier), "PaintJob " + playerCarSkin[i], GameManager.device_LabelFontStyle);
+					GUI.Label(new Rect(400f * resolutionMultiplier, (5 + tableTop + i * 35) * resolutionMultiplier, 58f * resolutionMultiplier, 26f * resolutionMultiplier), playerReady[i] ? "READY" : "----", GameManager.device_LabelFontStyle);
 				}
 				if (playerNP[i] == localPlayerNP && Network.peerType == NetworkPeerType.Server)
 				{
@@ -524,8 +524,7 @@ public class ConnectionGUI_NEW : MonoBehaviour
 		{
 			return;
 		}
-		string text = string.Empty + player;
-		playerID[players] = int.Parse(text);
+		playerID[players] = int.Parse(player.ToString());
 		playerNP[players] = player;
 		playerCarNVID[players] = carNVID;
 		playerName[players] = username;
@@ -542,7 +541,6 @@ public class ConnectionGUI_NEW : MonoBehaviour
 
 	public virtual void sortPlayers()
 	{
-		bool flag = true;
 		for (int i = 0; i < 3; i++)
 		{
 			if (playerID[i] == -1 && playerID[i + 1] > -1)
@@ -562,13 +560,13 @@ public class ConnectionGUI_NEW : MonoBehaviour
 			}
 			else if (playerID[i] > playerID[i + 1] && playerID[i + 1] > -1)
 			{
-				int num = playerID[i];
+				int id = playerID[i];
 				NetworkPlayer networkPlayer = playerNP[i];
 				NetworkViewID networkViewID = playerCarNVID[i];
-				string text = playerName[i];
-				int num2 = playerCarType[i];
-				int num3 = playerCarSkin[i];
-				bool flag2 = playerReady[i];
+				string username = playerName[i];
+				int carType = playerCarType[i];
+				int carSkin = playerCarSkin[i];
+				bool ready = playerReady[i];
 				playerID[i] = playerID[i + 1];
 				playerNP[i] = playerNP[i + 1];
 				playerCarNVID[i] = playerCarNVID[i + 1];
@@ -576,19 +574,19 @@ public class ConnectionGUI_NEW : MonoBehaviour
 				playerCarType[i] = playerCarType[i + 1];
 				playerCarSkin[i] = playerCarSkin[i + 1];
 				playerReady[i] = playerReady[i + 1];
-				playerID[i + 1] = num;
+				playerID[i + 1] = id;
 				playerNP[i + 1] = networkPlayer;
 				playerCarNVID[i + 1] = networkViewID;
-				playerName[i + 1] = text;
-				playerCarType[i + 1] = num2;
-				playerCarSkin[i + 1] = num3;
-				playerReady[i + 1] = flag2;
+				playerName[i + 1] = username;
+				playerCarType[i + 1] = carType;
+				playerCarSkin[i + 1] = carSkin;
+				playerReady[i + 1] = ready;
 			}
 		}
 		playersReady = 0;
 		for (int i = 0; i < 4; i++)
 		{
-			if (playerID[i] > -1 && playerReady[i] == flag)
+			if (playerID[i] > -1 && playerReady[i])
 			{
 				playersReady++;
 			}
@@ -599,7 +597,7 @@ public class ConnectionGUI_NEW : MonoBehaviour
 	public virtual void updatePlayer(NetworkPlayer player, int newCarType, int newCarSkin, bool newReady)
 	{
 		print("got updatePlayer: " + player);
-		for (int i = 0; 4 > i; i++)
+		for (int i = 0; i < 4; i++)
 		{
 			if (playerNP[i] == player && playerID[i] != -1)
 			{
@@ -612,7 +610,6 @@ public class ConnectionGUI_NEW : MonoBehaviour
 	[RPC]
 	public virtual void updatePlayerReady(NetworkPlayer player, bool newReady, bool requestToServer)
 	{
-		bool flag = true;
 		if (requestToServer == !Network.isServer)
 		{
 			return;
@@ -622,7 +619,7 @@ public class ConnectionGUI_NEW : MonoBehaviour
 			return;
 		}
 		print("got playerReady: " + player);
-		for (int i = 0; 4 > i; i++)
+		for (int i = 0; i < 4; i++)
 		{
 			if (playerNP[i] == player && playerID[i] != -1)
 			{
@@ -630,9 +627,9 @@ public class ConnectionGUI_NEW : MonoBehaviour
 			}
 		}
 		playersReady = 0;
-		for (int i = 0; 4 > i; i++)
+		for (int i = 0; i < 4; i++)
 		{
-			if (playerID[i] > -1 && playerReady[i] == flag)
+			if (playerID[i] > -1 && playerReady[i])
 			{
 				playersReady++;
 			}
@@ -655,7 +652,7 @@ public class ConnectionGUI_NEW : MonoBehaviour
 	public virtual void playerLeft(NetworkPlayer player)
 	{
 		print("player left: " + player);
-		for (int i = 0; 4 > i; i++)
+		for (int i = 0; i < 4; i++)
 		{
 			if (playerNP[i] == player && playerID[i] != -1)
 			{
@@ -697,12 +694,12 @@ public class ConnectionGUI_NEW : MonoBehaviour
 	public virtual void launchGame()
 	{
 		GameManager.initisaliseGameState(gameMode.multiplayer, MPRaceSettings_Track, MPRaceSettings_Laps, players);
-		int num = Mathf.FloorToInt(MPRaceSettings_Difficulty * 2.5f);
-		print("- upgrade level set to " + num);
+		int upgradeLevel = Mathf.FloorToInt(MPRaceSettings_Difficulty * 2.5f);
+		print("- upgrade level set to " + upgradeLevel);
 		GameManager.localPlayerNP = localPlayerNP;
 		for (int i = 0; i < players; i++)
 		{
-			GameManager.setPlayer(i, playerID[i], playerName[i], playerNP[i], playerCarNVID[i], playerCarType[i], playerCarSkin[i], num, num, num, num);
+			GameManager.setPlayer(i, playerID[i], playerName[i], playerNP[i], playerCarNVID[i], playerCarType[i], playerCarSkin[i], upgradeLevel, upgradeLevel, upgradeLevel, upgradeLevel);
 		}
 		playersLoaded = 0;
 		playersReadyToStartRace = 0;
@@ -742,13 +739,7 @@ public class ConnectionGUI_NEW : MonoBehaviour
 			int numCarsFound = 0;
 			while (numCarsFound < players)
 			{
-				numCarsFound = 0;
-				int num = 0;
-				GameObject[] array = GameObject.FindGameObjectsWithTag("Car");
-				for (int num2 = array.Length; num < num2; num++)
-				{
-					numCarsFound++;
-				}
+				numCarsFound = GameObject.FindGameObjectsWithTag("Car").Length;
 				print("waiting for network cars to spawn, " + numCarsFound + " of " + players + " found");
 				yield return new WaitForSeconds(0.5f);
 			}
@@ -764,15 +755,15 @@ public class ConnectionGUI_NEW : MonoBehaviour
 		{
 			return;
 		}
-		for (int num = 0; num < 4; num++)
+		for (int i = 0; i < 4; i++)
 		{
-			if (playerID[num] != -1)
+			if (playerID[i] != -1)
 			{
-				if (playerNP[num] == thisPlayerNP)
+				if (playerNP[i] == thisPlayerNP)
 				{
-					if (!playerLoaded[num])
+					if (!playerLoaded[i])
 					{
-						playerLoaded[num] = true;
+						playerLoaded[i] = true;
 						playersLoaded++;
 					}
 				}
@@ -833,8 +824,8 @@ public class ConnectionGUI_NEW : MonoBehaviour
 	[RPC]
 	public virtual void startRaceCountdown(NetworkMessageInfo info)
 	{
-		double num = Network.time - info.timestamp;
-		Script__GameLogic.StartCoroutine_Auto(Script__GameLogic.startMPRaceCountdown(num));
+		double lag = Network.time - info.timestamp;
+		Script__GameLogic.StartCoroutine_Auto(Script__GameLogic.startMPRaceCountdown(lag));
 	}
 
 	public virtual void pauseGame(int pauseState)
@@ -872,7 +863,7 @@ public class ConnectionGUI_NEW : MonoBehaviour
 	public virtual bool IsWifiAvailable()
 	{
 		bool wifi = false;
-		if (Network.player.ipAddress.ToString() != "127.0.0.1")
+		if (Network.player.ipAddress != "127.0.0.1")
 		{
 			print("network found [2]");
 			wifi = true;
