@@ -1,11 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
-using Boo.Lang;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityScript.Lang;
-using Object = System.Object;
-using Array = System.Array;
 
 [System.Serializable]
 public class QuickRaceTrackState : State

@@ -367,8 +367,7 @@ public class ResultsState : State
                 }
                 else
                 {
-                    ResultsSlide newSlide = null;
-                    newSlide = Instantiate(slideBase) as ResultsSlide;
+                    ResultsSlide newSlide = Instantiate(slideBase) as ResultsSlide;
                     newSlide.transform.SetParent(slideParent, false);
                     slides.Add(newSlide);
                 }

@@ -9,8 +9,6 @@ using UnityEngine;
 using Debug = UnityEngine.Debug;
 using UnityEngine.UI;
 using UnityEngine.Purchasing;
-using UnityScript.Lang;
-using Object = System.Object;
 
 [System.Serializable]
 public class StoreState : State
@@ -71,8 +69,7 @@ public class StoreState : State
                 }
                 else
                 {
-                    ProductBtn newSlide = null;
-                    newSlide = GameObject.Instantiate(baseSlide) as ProductBtn;
+                    ProductBtn newSlide = GameObject.Instantiate(baseSlide) as ProductBtn;
                     newSlide.transform.SetParent(slideParent, false);
                     slides.Add(newSlide);
                 }
@@ -229,7 +226,7 @@ public class StoreState : State
 
     private static void UnlockCars(bool save)
     {
-        for (int i = 0; i < UnityScript.Lang.Extensions.get_length(GameManager.carDisplayName); i++)
+        for (int i = 0; i < GameManager.carDisplayName.Length; i++)
         {
             // Only cars with a price above zero are unlocked. Free cars are left as they are.
             if(GameManager.carPurchasePrice[i] > 0)
