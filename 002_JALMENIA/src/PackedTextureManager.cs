@@ -57,8 +57,7 @@ public class PackedTextureManager : MonoBehaviour {
             Texture t = OBBPackageInfo.LoadTexture((int)assetBundleWithTextures, materialName);
             (m as Material).mainTexture = t;
 
-            Texture totalCheck = t;
-            if (totalCheck == null)
+            if (t == null)
             {
                 // The full instance name, suffix included, is reported for each texture that could
                 // not be found.

@@ -64,12 +64,12 @@ public class SA_UIWidthDependence : MonoBehaviour {
 		
 		
 		// Position is stored as a fraction of the rect's own size, so it scales along with width.
-		float xp = InitialRect.y/InitialRect.height;
-		float yp = InitialRect.x/InitialRect.width;
+		float yp = InitialRect.y/InitialRect.height;
+		float xp = InitialRect.x/InitialRect.width;
 		
 		
-		float py = height * xp;
-		float px  = width * yp;
+		float py = height * yp;
+		float px  = width * xp;
 		
 		
 		rect.anchoredPosition = new Vector2(px, py);

@@ -77,8 +77,8 @@ public class SocialMiniMotor : SocialKitGameDescription
   /// </summary>
   public override string GetGameCenterAchievementId(string achievementName) 
   {
-  	string regexAchievementPrefix = "ach_";
-	return regexAchievementPrefix + achievementName;
+  	string achievementPrefix = "ach_";
+	return achievementPrefix + achievementName;
   }
   /// <summary>
   /// Returns the name as is, e.g. "Track3_Night" stays "Track3_Night".

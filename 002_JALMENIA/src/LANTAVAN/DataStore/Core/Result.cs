@@ -47,7 +47,7 @@ namespace LANTAVAN.DataStore.Core
         /// </summary>
         public Result(Result result, T rPayload = default(T))
         {
-            this.isSuccessful = result.isSuccessful; ;
+            this.isSuccessful = result.isSuccessful;
             this.payload = rPayload;
             this.statusCode = result.statusCode;
             this.error = result.error;

@@ -89,26 +89,26 @@ namespace LANTAVAN.DataStore.Core.Local
             // smaller dictionary are not carried over.
             bool currentGreaterThanAlt = ChampionshipProgress.Count > altUser.ChampionshipProgress.Count;
             
-			Dictionary<int, List<int>> ACKProgress = currentGreaterThanAlt ? ChampionshipProgress : altUser.ChampionshipProgress;
+			Dictionary<int, List<int>> largerProgress = currentGreaterThanAlt ? ChampionshipProgress : altUser.ChampionshipProgress;
            
             
-			Dictionary<int, List<int>> CProgress = currentGreaterThanAlt ? altUser.ChampionshipProgress : ChampionshipProgress;
+			Dictionary<int, List<int>> smallerProgress = currentGreaterThanAlt ? altUser.ChampionshipProgress : ChampionshipProgress;
            
 		   // Iterates a copy because entries of the same dictionary are reassigned inside the
 		   // loop.
-		   foreach(KeyValuePair<int, List<int>> kvp in new List<KeyValuePair<int, List<int>>>(ACKProgress))
+		   foreach(KeyValuePair<int, List<int>> kvp in new List<KeyValuePair<int, List<int>>>(largerProgress))
             {
-                List<int> correspondingValues = new List<int>();
-                bool wasPresent = CProgress.TryGetValue(kvp.Key, out correspondingValues);
+                List<int> correspondingValues;
+                bool wasPresent = smallerProgress.TryGetValue(kvp.Key, out correspondingValues);
                 // A longer result list counts as more progress, so it replaces the shorter one.
                 if (wasPresent && correspondingValues.Count > kvp.Value.Count)
                 {
-                    ACKProgress[kvp.Key] = correspondingValues;
+                    largerProgress[kvp.Key] = correspondingValues;
                 }
             }//for ease of carring on, set champ progress BIG to SMALL merge'ed
             // This may now be the other user's dictionary object, so later changes through either
             // user affect both.
-            ChampionshipProgress = ACKProgress;
+            ChampionshipProgress = largerProgress;
 			
             foreach (KeyValuePair<string, int> kvp in altUser.CarUnlocks)
             {
