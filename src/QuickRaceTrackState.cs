@@ -84,7 +84,7 @@ public class QuickRaceTrackState : State
         // Even indexes are day and odd indexes are night, so tracks alternate day, night, day and
         // so on.
         bool day = index % 2 == 0;
-        Sprite timeSprite = !day ? nightSprite : daySprite;
+        Sprite timeSprite = day ? daySprite : nightSprite;
         timeOfDayImg.sprite = timeSprite;
         timeOfDayReflImg.sprite = timeSprite;
         // levelDisplayName is read one slot ahead of the track index, so entry 0 is never used
@@ -93,7 +93,7 @@ public class QuickRaceTrackState : State
         levelName = levelName.Replace(" (Day)", string.Empty);
         levelName = levelName.Replace(" (Night)", string.Empty);
         trackNameTxt.text = levelName;
-        timeTxt.text = !day ? "Night" : "Day";
+        timeTxt.text = day ? "Day" : "Night";
         // Each change of track loads new art, so the old sprites are released here.
         Resources.UnloadUnusedAssets();
     }

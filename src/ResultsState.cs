@@ -55,7 +55,7 @@ public class ResultsState : State
         {
             // Alpha and interactable change together, so the hidden buttons are also not
             // clickable.
-            instance.mpRemoveButtons[i].alpha = !visible ? 0 : 1;
+            instance.mpRemoveButtons[i].alpha = visible ? 1 : 0;
             instance.mpRemoveButtons[i].interactable = visible;
         }
     }
@@ -284,8 +284,8 @@ public class ResultsState : State
     {
         lapRecordText.text = lapRecord;
         trackRecordText.text = trackRecord;
-        lapRecordText.color = !lapHighlight ? normalColor : selectedColor;
-        trackRecordText.color = !trackHighlight ? normalColor : selectedColor;
+        lapRecordText.color = lapHighlight ? selectedColor : normalColor;
+        trackRecordText.color = trackHighlight ? selectedColor : normalColor;
     }
 
     public virtual void DisplayTrophy(int position)
@@ -323,7 +323,7 @@ public class ResultsState : State
         trackNameText.text = trackName;
         // Index 0 of timeSprites is day and index 1 is night, so the array needs at least two
         // entries.
-        timeImage.sprite = !dayTime ? timeSprites[1] : timeSprites[0];
+        timeImage.sprite = dayTime ? timeSprites[0] : timeSprites[1];
         reverseObject.SetActive(reverse);
     }
 

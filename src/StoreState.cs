@@ -295,10 +295,10 @@ public class StoreState : State
     
     public virtual void OnPurchasesRestored(bool succeeded, string text)
     {
-        AnalyticsMediator.FireEvent("Purchasing:Restored:" + (!succeeded ? "Unsuccessfully" : "Successfully"));
+        AnalyticsMediator.FireEvent("Purchasing:Restored:" + (succeeded ? "Successfully" : "Unsuccessfully"));
         // Custom text takes priority. Otherwise the message follows the success flag.
-        feedbackText.text = string.IsNullOrEmpty(text) ? (!succeeded ? "Restore Failed" : "Products Restored") : text;
-        feedbackText.color = !succeeded ? errorColour : Color.white;
+        feedbackText.text = string.IsNullOrEmpty(text) ? (succeeded ? "Products Restored" : "Restore Failed") : text;
+        feedbackText.color = succeeded ? Color.white : errorColour;
         StartCoroutine(ResetFeedbackAfterDelay());
         SetPanelStates();
         if(succeeded) UserAssistant.Save(null);
