@@ -147,6 +147,6 @@ public class GameManager : MonoBehaviour
 
     void showMultiplayerLoadingScreen()
     {
-        showLoadingScreen(levelLoadingScreenNameString(0));
+        showLoadingScreen(0);
     }
 }
